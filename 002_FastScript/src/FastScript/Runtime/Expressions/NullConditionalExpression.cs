@@ -1,0 +1,31 @@
+#region Using Directives
+
+
+using FastScript.Runtime.Types;
+
+#endregion
+
+namespace FastScript.Runtime.Expressions
+{
+    public abstract class NullConditionalExpression: Expression
+    {
+        public Expression Expression { get; set; }
+        public bool HasNullConditionalOperator { get; }
+
+        protected TypeInfo GetType(TypeInfo type)
+        {
+            if (!HasNullConditionalOperator)
+            {
+                return type;
+            }
+
+            var mnt = NullableHelper.MakeNullableType(type);
+            return mnt ?? type;
+        }
+        
+        public NullConditionalExpression(RuntimeObject parent, bool hasNullConditionalOperator) : base(parent)
+        {
+            HasNullConditionalOperator = hasNullConditionalOperator;
+        }
+    }
+}

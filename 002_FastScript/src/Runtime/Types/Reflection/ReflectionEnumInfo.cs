@@ -1,0 +1,35 @@
+using System;
+
+namespace FastScript.Runtime.Types
+{
+    internal class ReflectionEnumInfo : EnumInfo
+    {
+        public Type EnumType { get; }
+
+        public override string Name { get; }
+
+        public override Modifiers Modifiers => Modifiers.Public;
+
+        private void Items_Init(object sender, EventArgs e)
+        {
+            var names = EnumType.GetEnumNames();
+            var values = EnumType.GetEnumValues();
+            for (int i = 0; i < names.Length; i++)
+            {
+                new ReflectionEnumMemberInfo(this, names[i], Convert.ChangeType(values.GetValue(i), this.EnumUnderlyingSystemType));
+            }
+        }
+
+        public ReflectionEnumInfo(RuntimeObject parent, Type enumType) : base(parent, enumType.GetEnumUnderlyingType())
+        {
+            if (!enumType.IsEnum)
+            {
+                throw new ArgumentException("Must be enum type", nameof(enumType));
+            }
+            EnumType = enumType;
+            Name = EnumType.Name;
+            this.AddToScope();
+            Items.Init += Items_Init;
+        }
+    }
+}
