@@ -7,10 +7,9 @@ using FastScript.Runtime.Expressions;
 using FastScript.Runtime.Operations;
 using FastScript.Runtime.Types;
 using FastScript.Runtime.Utils;
-using FastScript.Syntax;
 using Ast = FastScript.Ast;
 using Expr = FastScript.Runtime.Expression;
-using ExprStmt = FastScript.Runtime.Expressions.ExpressionStatement;
+using ExprStmt = FastScript.Runtime.Statements.ExpressionStatement;
 
 namespace FastScript.CSharp;
 public partial class CSharpInterpreter : InterpreterBase
@@ -660,22 +659,22 @@ public partial class CSharpInterpreter : InterpreterBase
         {
             result = false;
             var member = overrideError.OverrideMember as Runtime.Types.MemberInfo;
-            if (overrideError.Result == VirtualCallResult.NonOverrideableBase_Error)
+            if (overrideError.Result == SignatureResult.ReturnTypesNotMatch)
             {
                 member.Error("cs121", member.Name);
                 continue;
             }
-            if (overrideError.Result == VirtualCallResult.NonAbstractOrVirtualBase_Error)
+            if (overrideError.Result == SignatureResult.AccessModifiersNotMatch)
             {
                 member.Error("cs137", member.Name);
                 continue;
             }
-            if (overrideError.Result == VirtualCallResult.SealedBase_Error)
+            if (overrideError.Result == SignatureResult.AccessorsNotMatch)
             {
                 member.Error("cs138", member.Name);
                 continue;
             }
-            if (overrideError.Result == VirtualCallResult.MissBase_Error)
+            if (overrideError.Result == SignatureResult.NotMatch)
             {
                 member.Error("cs139", member.Name);
                 continue;

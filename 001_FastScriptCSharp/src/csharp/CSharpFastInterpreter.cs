@@ -600,7 +600,7 @@ namespace FastScript.CSharp
 				{
 					ParseConstantDeclaration(member, parent, pass);
 				}
-				else if (pass >= Pass.CreateFieldDefinitions && pass <= Pass.CreateOtherMemberInitializers)
+				else if (pass >= Pass.CreateMemberDefinitions && pass <= Pass.CreateMemberInitializers)
 				{
 					if (member.HasNode("field_declaration"))
 					{

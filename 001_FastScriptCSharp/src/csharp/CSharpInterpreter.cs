@@ -7,7 +7,6 @@ using FastScript.Runtime.Operations;
 using FastScript.Runtime.Statements;
 using FastScript.Runtime.Types;
 using FastScript.Interpreter;
-using FastScript.Runtime.BuiltIn.Types;
 using FastScript.Runtime.Utils;
 
 namespace FastScript.CSharp
@@ -122,7 +121,7 @@ namespace FastScript.CSharp
             bool result;
             if (eventAccessExpression != null)
             {
-                if (o.Op != BinaryOp.Add && o.Op != BinaryOp.Subtract)
+                if (o.Op != BinaryOp.Addition && o.Op != BinaryOp.Subtract)
                 {
                     o.Error("cs103", Array.Empty<object>());
                     result = false;

@@ -85,7 +85,7 @@ public class ReflectionTypeProvider : ITypeProvider
       return r;
     }
 
-    r = TypeSystem.FindComplexNamespace(complexName, bubbleUp: false, relativeToRoot: true);
+    r = TypeSystem.FindComplexNamespace(complexName, searchInParent: false, createIfNotFound: true);
     _namespaceCache.Add(complexName, r);
 
     return r;

@@ -10,7 +10,7 @@ public class ScriptEventInfo : EventInfo, IVirtualMember, IInterfaceMember
       base(parent, name, parent.ToType(typeof(void)), modifiers, false)
     {
       // event accessors always return void
-      Parameters.Add(new Parameter(this, valueParamName, eventHandlerType));
+      Parameters.Add(new Parameter(this, valueParamName, eventHandlerType, false, ParameterModifier.None, false, null));
     }
   }
 

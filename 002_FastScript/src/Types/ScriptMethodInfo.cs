@@ -27,6 +27,8 @@ public class ScriptMethodInfo : MethodInfo, INameScope, IDataContextOwner, IVirt
     return null;
   }
 
+  public override MethodInfo MakeGenericMethod(TypeInfo[] arguments) => null;
+
   public ReadOnlyCollection<Variable> Variables => _variables.AsReadOnly();
 
   int IDataContextOwner.AddSlot(RuntimeObject obj)

@@ -12,6 +12,8 @@ namespace FastScript.CSharp
 {
     public partial class CSharpInterpreter : InterpreterBase
     {
+        private const Modifiers AccessModifiers = Modifiers.AccessModifiers;
+
         private void ParseDelegateDefinition(NodeInfo root, RuntimeObject parent)
         {
             var definitionNode = root.GetNode("delegate_definition");

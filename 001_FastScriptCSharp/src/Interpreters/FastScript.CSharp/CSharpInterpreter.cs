@@ -460,8 +460,8 @@ namespace FastScript.CSharp
         case BinaryOp.Div:
         case BinaryOp.Mod:
           return 0;
-        case BinaryOp.Add:
-        case BinaryOp.Sub:
+        case BinaryOp.Addition:
+        case BinaryOp.Subtract:
           return 1;
         case BinaryOp.Shl:
         case BinaryOp.Shr:
@@ -474,13 +474,16 @@ namespace FastScript.CSharp
         case BinaryOp.Equal:
         case BinaryOp.NotEqual:
           return 4;
-        case BinaryOp.And:
-        case BinaryOp.Or:
-        case BinaryOp.Xor:
+        case BinaryOp.BitwiseAnd:
           return 5;
-        case BinaryOp.LogicAnd:
-        case BinaryOp.LogicOr:
+        case BinaryOp.BitXor:
           return 6;
+        case BinaryOp.BitOr:
+          return 7;
+        case BinaryOp.LogicalAnd:
+          return 8;
+        case BinaryOp.LogicalOr:
+          return 9;
       }
       throw new ArgumentOutOfRangeException(nameof(op));
     }
@@ -489,18 +492,18 @@ namespace FastScript.CSharp
     {
       switch (op)
       {
-        case "+": return BinaryOp.Add;
-        case "-": return BinaryOp.Sub;
+        case "+": return BinaryOp.Addition;
+        case "-": return BinaryOp.Subtract;
         case "*": return BinaryOp.Mul;
         case "/": return BinaryOp.Div;
         case "%": return BinaryOp.Mod;
-        case "&": return BinaryOp.And;
-        case "|": return BinaryOp.Or;
-        case "^": return BinaryOp.Xor;
+        case "&": return BinaryOp.BitwiseAnd;
+        case "|": return BinaryOp.BitOr;
+        case "^": return BinaryOp.BitXor;
         case "<<": return BinaryOp.Shl;
         case ">>": return BinaryOp.Shr;
-        case "&&": return BinaryOp.LogicAnd;
-        case "||": return BinaryOp.LogicOr;
+        case "&&": return BinaryOp.LogicalAnd;
+        case "||": return BinaryOp.LogicalOr;
         case "==": return BinaryOp.Equal;
         case "!=": return BinaryOp.NotEqual;
         case "<": return BinaryOp.LessThan;
@@ -517,9 +520,9 @@ namespace FastScript.CSharp
       {
         case "+": return UnaryOp.Noop;
         case "-": return UnaryOp.Neg;
-        case "++": return UnaryOp.Inc;
-        case "--": return UnaryOp.Dec;
-        case "~": return UnaryOp.Not;
+        case "++": return UnaryOp.PreIncr;
+        case "--": return UnaryOp.PreDecr;
+        case "~": return UnaryOp.Complement;
         case "!": return UnaryOp.LogicNot;
       }
       return null;
@@ -539,14 +542,14 @@ namespace FastScript.CSharp
     {
       switch (op)
       {
-        case "+=": assignmentOp = BinaryOp.Add; return true;
-        case "-=": assignmentOp = BinaryOp.Sub; return true;
+        case "+=": assignmentOp = BinaryOp.Addition; return true;
+        case "-=": assignmentOp = BinaryOp.Subtract; return true;
         case "*=": assignmentOp = BinaryOp.Mul; return true;
         case "/=": assignmentOp = BinaryOp.Div; return true;
         case "%=": assignmentOp = BinaryOp.Mod; return true;
-        case "&=": assignmentOp = BinaryOp.And; return true;
-        case "|=": assignmentOp = BinaryOp.Or; return true;
-        case "^=": assignmentOp = BinaryOp.Xor; return true;
+        case "&=": assignmentOp = BinaryOp.BitwiseAnd; return true;
+        case "|=": assignmentOp = BinaryOp.BitOr; return true;
+        case "^=": assignmentOp = BinaryOp.BitXor; return true;
       }
       assignmentOp = BinaryOp.Equal;
       return false;

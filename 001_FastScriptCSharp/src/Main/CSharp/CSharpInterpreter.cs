@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using FastScript.Ast;
-using FastScript.Exceptions;
 using FastScript.Interpreter;
 using FastScript.Runtime;
 using FastScript.Runtime.Expressions;

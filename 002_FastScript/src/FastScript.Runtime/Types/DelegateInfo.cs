@@ -108,7 +108,7 @@ namespace FastScript.Runtime.Types
       {
         var result = new ScriptDelegate(d1 as ScriptDelegate);
 
-        if (this.Op == BinaryOp.Add)
+        if (this.Op == BinaryOp.Addition)
           result.Add(d2 as ScriptDelegate);
         else
           result.Remove(d2 as ScriptDelegate);
@@ -194,7 +194,7 @@ namespace FastScript.Runtime.Types
       new DelegateConstructor(this);
       new InvokeMethod(this);
 
-      new DelegateOperation(this, BinaryOp.Add, this, new[] { this, this });
+      new DelegateOperation(this, BinaryOp.Addition, this, new[] { this, this });
       new DelegateOperation(this, BinaryOp.Subtract, this, new[] { this, this });
     }
 

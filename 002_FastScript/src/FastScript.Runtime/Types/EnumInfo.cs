@@ -47,6 +47,8 @@ namespace FastScript.Runtime.Types
 
     public override TypeInfo MakeArrayType(int rank) => ArrayHelper.MakeArrayType(this, rank);
 
+    public override TypeInfo MakeGenericType(TypeInfo[] types) => null;
+
     public EnumInfo(RuntimeObject parent, Type enumUnderlyingType) : base(parent)
     {
       this.EnumUnderlyingSystemType = enumUnderlyingType;

@@ -12,7 +12,7 @@ namespace FastScript.Runtime
 		/// Adds a slot to this scope
 		/// </summary>
 		/// <param name="variable">A variable that reserves this slot</param>
-		int AddSlot(Variable variable);
+		int AddSlot(RuntimeObject variable);
 	}
 
 	/// <summary>

@@ -1,3 +1,4 @@
+using System;
 namespace FastScript.Runtime.Operations
 {
     public class AssignmentOperation : AssignmentOperationBase

@@ -1,3 +1,4 @@
+using System;
 using FastScript.Runtime.Expressions;
 using FastScript.Runtime.Types;
 using FastScript.Runtime.Utils;
@@ -267,7 +268,7 @@ namespace FastScript.Runtime.Operations
                 bool CheckEnumOpWithConstantZero(Expression other)
                 {
                     return Op < BinaryOp.BitwiseAnd
-                        || Op > BinaryOp.Xor
+                        || Op > BinaryOp.BitXor
                         || other.IsConstantZero();
                 }
 

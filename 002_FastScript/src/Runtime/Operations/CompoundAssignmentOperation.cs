@@ -18,7 +18,7 @@ namespace FastScript.Runtime.Operations
                 {
                     var owner = eventExpr.GetValue(context);
                     var d = Right.GetValue(context) as ScriptDelegate;
-                    if (Op == BinaryOp.Add)
+                    if (Op == BinaryOp.Addition)
                         eventExpr.Event.AddHandler(owner, d);
                     else if (Op == BinaryOp.Subtract)
                         eventExpr.Event.RemoveHandler(owner, d);

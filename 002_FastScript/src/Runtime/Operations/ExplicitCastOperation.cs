@@ -1,3 +1,4 @@
+using System;
 using FastScript.Runtime.Types;
 using FastScript.Runtime.Utils;
 

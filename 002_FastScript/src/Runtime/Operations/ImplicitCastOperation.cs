@@ -1,3 +1,4 @@
+using System;
 using FastScript.Runtime.Types;
 
 namespace FastScript.Runtime.Operations

@@ -1,3 +1,4 @@
+using System;
 using System.Collections;
 using FastScript.Runtime.Operations;
 using FastScript.Runtime.Types;

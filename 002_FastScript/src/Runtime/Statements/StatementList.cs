@@ -1,3 +1,5 @@
+using System.Collections.Generic;
+
 namespace FastScript.Runtime.Statements
 {
     public class StatementList : Statement

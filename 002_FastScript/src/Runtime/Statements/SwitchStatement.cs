@@ -1,3 +1,6 @@
+using System;
+using System.Collections.Generic;
+
 namespace FastScript.Runtime.Statements
 {
     public class SwitchStatement : ScopedStatement

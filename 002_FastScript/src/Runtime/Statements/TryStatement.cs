@@ -1,3 +1,6 @@
+using System;
+using System.Collections.Generic;
+
 namespace FastScript.Runtime.Statements
 {
     public class TryStatement : Statement
@@ -25,7 +28,7 @@ namespace FastScript.Runtime.Statements
                     }
                 }
 
-                return State.None;
+                throw;
             }
             finally
             {

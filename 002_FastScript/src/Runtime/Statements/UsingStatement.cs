@@ -1,3 +1,5 @@
+using System;
+using System.Collections.Generic;
 using FastScript.Runtime.Types;
 
 namespace FastScript.Runtime.Statements

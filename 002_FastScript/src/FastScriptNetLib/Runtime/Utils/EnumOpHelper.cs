@@ -7,7 +7,7 @@ namespace FastScript.Runtime.Utils
 	{
 		public static TypeInfo OpResult(UnaryOp op, Expression operand)
 		{
-			if (op == UnaryOp.Inc || op == UnaryOp.Dec || op == UnaryOp.Complement)
+			if (op == UnaryOp.PreIncr || op == UnaryOp.PreDecr || op == UnaryOp.Complement)
 				return operand.Type;
 			return null;
 		}
@@ -38,7 +38,7 @@ namespace FastScript.Runtime.Utils
 				return null;
 			if (bothAreEnums && t1 != t2)
 				return null;
-			if (op == BinaryOp.Add || op == BinaryOp.Subtract)
+			if (op == BinaryOp.Addition || op == BinaryOp.Subtract)
 			{
 				if (bothAreEnums)
 					return null; // it's not allowed
@@ -55,7 +55,7 @@ namespace FastScript.Runtime.Utils
 					return t2;
 				}
 			}
-			if ((op == BinaryOp.BitAnd || op == BinaryOp.BitOr || op == BinaryOp.BitXor))
+			if ((op == BinaryOp.BitwiseAnd || op == BinaryOp.BitOr || op == BinaryOp.BitXor))
 			{
 				// this expression is defined only for two enums
 				if(!bothAreEnums)

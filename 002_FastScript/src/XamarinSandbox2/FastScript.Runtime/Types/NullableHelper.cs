@@ -199,7 +199,7 @@ namespace FastScript.Runtime.Types
             new NullableToStringMethod(type);
         }
 
-        public static TypeInfo MakeNullableType(TypeInfo type)
+        public static TypeInfo MakeNullableType(this TypeInfo type)
         {
             if (type is ScriptTypeInfo || type is ScriptEnumInfo || !type.IsValueType || type.IsNullable || type.IsVoid)
             {
