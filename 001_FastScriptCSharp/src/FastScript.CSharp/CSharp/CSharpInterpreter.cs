@@ -52,12 +52,18 @@ public partial class CSharpInterpreter : InterpreterBase
 
         public void AddUsing(NodeInfo node, Namespace[] item)
         {
-            Get(node).Usings.Add(node.Pos, item);
+            Get(node).Usings.Add(UsingKey(node), item);
         }
 
         public bool GetUsing(NodeInfo node, out Namespace[] item)
         {
-            return Get(node).Usings.TryGetValue(node.Pos, out item);
+            return Get(node).Usings.TryGetValue(UsingKey(node), out item);
+        }
+
+        // a namespace at the start of a file has the Pos of the program node
+        private static int UsingKey(NodeInfo node)
+        {
+            return node.Name == "program" ? -1 : node.Pos;
         }
     }
 

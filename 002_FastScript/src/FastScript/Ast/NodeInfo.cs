@@ -121,11 +121,6 @@ namespace FastScript.Ast
       return !GetNode(name).IsNull;
     }
 
-    public override string ToString()
-    {
-      return Name + " {" + Pos + ", " + Width + "}";
-    }
-
     private static void AppendText(AstNodeBase node, StringBuilder sb)
     {
       if (node is AstToken token)
