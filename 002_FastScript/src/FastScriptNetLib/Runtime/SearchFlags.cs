@@ -42,7 +42,7 @@ namespace FastScript.Runtime
 		Members = TypeMember,
 		BaseTypes = BaseItems,
 		Locals = MethodLocalItem,
-		Parents = Namespace | Type,
+		Parents = Namespace | Type | BaseItems,
 		Variable = MethodLocalItem,
 		OnlyVariables = MethodLocalItem,
 		TypeOrNamespace = Namespace | Type,
