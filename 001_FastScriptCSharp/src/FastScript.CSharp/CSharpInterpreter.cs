@@ -70,7 +70,10 @@ public partial class CSharpInterpreter : InterpreterBase
                 e.Error("cs100");
                 return false;
             }
+        }
 
+        if (valLength > 0)
+        {
             TypeInfo elementType = e.Type.GetElementType();
             for (int j = 0; j < valLength; j++)
             {
@@ -177,7 +180,7 @@ public partial class CSharpInterpreter : InterpreterBase
                 }
                 else
                 {
-                    Expr[] tempArgs = new Expr[argCount - i];
+                    Expr[] tempArgs = new Expr[Math.Max(argCount - i, 0)];
                     for (int j = 0; j < tempArgs.Length; j++)
                     {
                         tempArgs[j] = e.Arguments[i + j];
@@ -191,7 +194,7 @@ public partial class CSharpInterpreter : InterpreterBase
             }
             else if (paramInfo.HasDefaultValue)
             {
-                arg = new LiteralExpression(e, paramInfo.DefaultValue);
+                arg = new LiteralExpression(e, paramInfo.Type, paramInfo.DefaultValue);
             }
             else
             {
@@ -471,6 +474,7 @@ public partial class CSharpInterpreter : InterpreterBase
                 Error(root, "cs144", type.Name);
                 return false;
             }
+            baseType ??= type.BaseType;
             if (interfaces != null)
             {
                 List<TypeInfo> interfaceList = new List<TypeInfo>(type.GetInterfaces());
@@ -521,6 +525,7 @@ public partial class CSharpInterpreter : InterpreterBase
         if (type.IsAbstract || type.IsInterface)
         {
             Error(root, "cs135");
+            return false;
         }
         return true;
     }
@@ -611,7 +616,7 @@ public partial class CSharpInterpreter : InterpreterBase
         {
             return true;
         }
-        return CodeAnalysis.AnalyseMethod(t);
+        return !CodeAnalysis.AnalyseMethod(t);
     }
 
     private bool Check(ScriptPropertyInfo property)
@@ -685,7 +690,7 @@ public partial class CSharpInterpreter : InterpreterBase
         if (!t.IsAbstract && abstractMembers.Any())
         {
             result = false;
-            t.Error("cs120", string.Join("\r\n", abstractMembers.Select(x => x.Name).ToArray()));
+            t.Error("cs120", string.Join(", ", abstractMembers.Select(x => x.Name).ToArray()));
         }
 
         foreach (var member in t.IMT.GetNotImplementedInterfaceMembers())

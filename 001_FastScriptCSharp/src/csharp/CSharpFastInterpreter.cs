@@ -317,6 +317,10 @@ namespace FastScript.CSharp
 			if (right == null)
 				return null;
 
+			// -2147483648 and -9223372036854775808 are the int and long literals (negating MinValue gives MinValue)
+			if (op == UnaryOp.Neg && right is LiteralExpression literal && (literal.Value is 2147483648u || literal.Value is 9223372036854775808ul))
+				right = new LiteralExpression(parent, literal.Value is uint ? int.MinValue : (object)long.MinValue);
+
 			UnaryOperation operation = (op == UnaryOp.PreIncr || op == UnaryOp.PreDecr) ?
 				new PrefixOperation(parent, op.Value) : new UnaryOperation(parent, op.Value);
 			
@@ -744,7 +748,7 @@ namespace FastScript.CSharp
 
 			ConstructorInfo target = null;
 
-			if (items.Length != 0)
+			if (items.Length != 0 && !(type is ScriptTypeInfo && type.IsValueType && arguments.Length == 0))
 			{
 				try
 				{
@@ -752,18 +756,18 @@ namespace FastScript.CSharp
 				}
 				catch (MissingMemberException e)
 				{
-					Error(root, "cs65", ctorName);
+					Error(root, "cs65", type.GetName());
 					return null;
 				}
 				catch (System.Reflection.AmbiguousMatchException)
 				{
-					Error(root, "cs66", ctorName);
+					Error(root, "cs66", type.GetName());
 					return null;
 				}
 			}
 			else if (arguments.Length != 0)
 			{
-				Error(root, "cs65", ctorName);
+				Error(root, "cs65", type.GetName());
 				return null;
 			}
 

@@ -157,7 +157,7 @@ namespace FastScript.CSharp
             {
                 o.Result = o.Left;
                 bool flag = this.Check((BinaryOperation)o);
-                if (flag && o.Result != o.Left)
+                if (flag && o.Type != o.Left.Type)
                 {
                     o.CreateImplicitCast();
                 }
@@ -530,7 +530,7 @@ namespace FastScript.CSharp
                 s.Expression.Error("cs63", new object[]
                 {
                     s.Expression.Type.GetName(),
-                    "System.IEnumerable"
+                    "System.Collections.IEnumerable"
                 });
                 return false;
             }
@@ -616,7 +616,7 @@ namespace FastScript.CSharp
                     });
                     return false;
                 }
-                s.Expression = implicitCast;
+                s.Expression = TypeHelper.DefensiveCopyIfNeeded(implicitCast);
             }
             return true;
         }

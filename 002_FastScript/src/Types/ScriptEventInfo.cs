@@ -85,7 +85,7 @@ public class ScriptEventInfo : EventInfo, IVirtualMember, IInterfaceMember
       }
       else
       {
-        BackingField.SetValue(dc, d);
+        BackingField.SetValue(dc, new ScriptDelegate(d));
       }
 
       return;
@@ -100,7 +100,10 @@ public class ScriptEventInfo : EventInfo, IVirtualMember, IInterfaceMember
 
     if (BackingField != null)
     {
-      (BackingField.GetValue(dc) as ScriptDelegate)?.Remove(d);
+      var sd = BackingField.GetValue(dc) as ScriptDelegate;
+      sd?.Remove(d);
+      if (sd?.Count == 0)
+        BackingField.SetValue(dc, null);
       return;
     }
     

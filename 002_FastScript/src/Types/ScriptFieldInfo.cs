@@ -17,7 +17,7 @@ public class ScriptFieldInfo : ScriptFieldBase
 
   public void Init(DataContext context)
   {
-    SetValue(context, Initializer != null ? Initializer.GetValue(context) : TypeHelper.GetDefaultValue(Type.UnderlyingSystemType));
+    SetValue(context, Initializer != null ? Initializer.GetValue(context) : Type is ScriptTypeInfo { IsValueType: true } structType ? structType.CreateInstance() : TypeHelper.GetDefaultValue(Type.UnderlyingSystemType));
   }
 
   private DataContext GetContext(object instance)

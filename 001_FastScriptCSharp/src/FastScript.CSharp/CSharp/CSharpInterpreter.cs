@@ -141,8 +141,15 @@ public partial class CSharpInterpreter : InterpreterBase
             {
                 if (parent.Left == null || parent.Right == null)
                     return false;
+                // is/as bind like <: x + y is T means (x + y) is T
+                while (parent != null && GetPriority(parent.Op) <= GetPriority(BinaryOp.LessThan))
+                    parent = parent.ParentExpression as BinaryOperation;
+            }
+            if (parent != null && !parent.IsFinal)
+            {
                 operation.Operand = parent.Right;
                 parent.Right = operation;
+                _current = parent;
             }
             else
             {
@@ -215,7 +222,7 @@ public partial class CSharpInterpreter : InterpreterBase
             SearchFlags flags;
             if (_root != null)
                 flags = SearchFlags.Public | SearchFlags.Internal | SearchFlags.ProtectedInternal |
-                        SearchFlags.Instance | SearchFlags.Members | SearchFlags.BaseTypes;
+                        SearchFlags.Instance | SearchFlags.TypeMember | SearchFlags.BaseTypes;
             else if (_current is TypeInfo)
                 flags = SearchFlags.Public | SearchFlags.Internal | SearchFlags.ProtectedInternal |
                         SearchFlags.Static | SearchFlags.Members | SearchFlags.BaseTypes;
@@ -453,6 +460,8 @@ public partial class CSharpInterpreter : InterpreterBase
 
         private bool AddItem(NodeInfo node, string ident, bool hasNullConditionalOperator, TypeInfo[] typeArguments)
         {
+            if (hasNullConditionalOperator && _current is TypeInfo { IsNullable: true } nullable)
+                _current = nullable.GetNullableUnderlyingType(); // dt?.Year: a member of the underlying type
             var item = FindItem(node, ident, typeArguments);
             if (item == null)
                 return false;

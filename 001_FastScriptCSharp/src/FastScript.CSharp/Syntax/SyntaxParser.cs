@@ -128,7 +128,7 @@ namespace FastScript.CSharp
                         try
                         {
                             currentValue = OpHelper.Op(BinaryOp.Addition,
-                                handle, TypeCode.Int32,
+                                handle, handle,
                                 member.Init(currentValue),
                                 1);
                         }

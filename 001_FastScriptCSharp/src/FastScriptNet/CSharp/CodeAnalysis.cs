@@ -323,6 +323,7 @@ namespace FastScript.CSharp
         case TernaryOperation operation: VisitTernaryOperation(operation); break;
         case UnaryOperation operation: VisitUnaryOperation(operation); break;
         case BinaryOperation operation: VisitBinaryOperation(operation); break;
+        case BadExpression: _state.Bits = BitVector.AllSet(_state.Capacity); break; // after an error, report no unassigned variables
       }
     }
 
@@ -500,6 +501,7 @@ namespace FastScript.CSharp
 
     private void VisitCatchStatement(CatchStatement catchStmt)
     {
+      Write(catchStmt.Exception);
       Visit(catchStmt.Statement);
     }
 

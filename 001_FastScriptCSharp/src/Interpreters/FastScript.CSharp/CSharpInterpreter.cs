@@ -602,7 +602,7 @@ namespace FastScript.CSharp
         else
         {
           hasDefaultValue = true;
-          defaultValue = OpHelper.ExplicitCast(type.NullableTypeCode, expr.Type.NullableTypeCode, expr.GetValue(null));
+          defaultValue = OpHelper.ExplicitCast(type.NullableTypeCodeOrEnum, expr.Type.NullableTypeCode, expr.GetValue(null));
         }
       }
 

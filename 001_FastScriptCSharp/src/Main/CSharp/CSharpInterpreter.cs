@@ -596,7 +596,7 @@ namespace FastScript.CSharp
 
                if (resultObject == null)
                {
-                  Error(child, "cs69", ident2);
+                  Error(child, "cs69", ident);
                   return TypeInfo.Bad;
                }
 
@@ -734,7 +734,7 @@ namespace FastScript.CSharp
                declStat.Expression = ParseExpression(expr, declStat);
             }
 
-            if (Check(declStat))
+            if (Check(declStat) || declStat.Variable != null)
             {
                result.Statements.Add(declStat);
             }

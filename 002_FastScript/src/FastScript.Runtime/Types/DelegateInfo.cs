@@ -113,7 +113,7 @@ namespace FastScript.Runtime.Types
         else
           result.Remove(d2 as ScriptDelegate);
 
-        return result;
+        return result.Count == 0 ? null : result;
       }
 
       public override object Invoke(object instance, object[] args)

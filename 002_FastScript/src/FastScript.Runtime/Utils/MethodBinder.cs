@@ -126,7 +126,7 @@ namespace FastScript.Runtime.Utils
       var parameters = member.Parameters;
       var count = parameters.Count;
       var hasParamArray = count > 0 && parameters[count - 1].IsParamArray && parameters[count - 1].Type.IsArray;
-      if (expanded ? !hasParamArray || types.Length < count - 1 : types.Length > count)
+      if (expanded ? !hasParamArray : types.Length > count)
         return null;
 
       var targets = new TypeInfo[types.Length];
@@ -141,7 +141,7 @@ namespace FastScript.Runtime.Utils
       }
 
       var usesDefaults = false;
-      for (int i = types.Length; i < count && !expanded; i++)
+      for (int i = types.Length; i < count - (expanded ? 1 : 0); i++)
       {
         if (!parameters[i].HasDefaultValue)
           return null;
@@ -170,7 +170,7 @@ namespace FastScript.Runtime.Utils
       if (strict && (modifier == ParameterModifier.Ref || modifier == ParameterModifier.Out))
         return type == target || type == TypeInfo.Bad;
 
-      return argument != null ? target.IsImplicitlyAssignableFrom(argument) : target.IsImplicitlyAssignableFrom(type);
+      return target.IsSystemObject && !type.IsVoid || (argument != null ? target.IsImplicitlyAssignableFrom(argument) : target.IsImplicitlyAssignableFrom(type));
     }
 
     /// <summary>Removes the candidates declared in a base type of another candidate's type.</summary>

@@ -31,6 +31,8 @@ namespace FastScript.Runtime.Utils
       {
         leftCode = left.NullableTypeCode;
         rightCode = right.NullableTypeCode;
+        if (left.GetNullableUnderlyingType() == right)
+          return true; // T to T?, also for structs that have no TypeCode
       }
 
       // if righthand is null, check if we are value type
@@ -93,7 +95,8 @@ namespace FastScript.Runtime.Utils
       if (leftCode >= TypeCode.Char && leftCode <= TypeCode.Decimal)
         return rightCode >= TypeCode.Char && rightCode <= TypeCode.Decimal;
 
-      return left.IsAssignableFrom(right) || right.IsAssignableFrom(left);
+      return left.IsAssignableFrom(right) || right.IsAssignableFrom(left)
+        || left.GetNullableUnderlyingType() == right || right.GetNullableUnderlyingType() == left; // T? to T and back
     }
 
     public static Expression ImplicitCast(RuntimeObject parent, Expression expression, TypeInfo targetType)
@@ -191,7 +194,7 @@ namespace FastScript.Runtime.Utils
         {
           var extensions = t.Items.OfType<MethodInfo>()
                                   .Where(x => x.IsExtension && (name == null || String.Compare(name, x.Name, !caseSensitive) == 0) &&
-                                    x.Parameters[0].Type.IsAssignableFrom(targetType));
+                                    (x.IsGenericMethodDefinition || x.Parameters[0].Type.IsAssignableFrom(targetType)));
 
           methods.AddRange(extensions);
         }

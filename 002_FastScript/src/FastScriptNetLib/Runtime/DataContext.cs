@@ -80,7 +80,7 @@ namespace FastScript.Runtime
 		{
 			var clone = new DataContext(Parent, Owner, Data.Length, _isInstanceContext);
 			for (int i = 0; i < Data.Length; i++)
-				clone.Data[i] = Data[i];
+				clone.Data[i] = Data[i] is DataContext { Owner: TypeInfo { IsValueType: true } } field ? field.Clone() : Data[i];
 			return clone;
 		}
 
@@ -107,6 +107,7 @@ namespace FastScript.Runtime
 				object result;
 				if (TryCallVirtualMethod(owner, owner.TypeSystem().ScriptBaseClass.ToStringMethod, null, out result))
 					return (string)result;
+				return owner.FullName;
 			}
 			return base.ToString();
 		}

@@ -43,7 +43,8 @@ namespace FastScript.Runtime
 				foreach (var ns in Usings)
 				{
 					foreach (var item in ns.Items.Find(name))
-						yield return item;
+						if (item is RuntimeObject obj && obj.Match(flags))
+							yield return item;
 				}
 			}
 			foreach (var item in base.FindParentItems(name, flags))

@@ -30,7 +30,7 @@ namespace FastScript.Runtime
 		/// <summary>Search also the base types</summary>
 		BaseItems = 512,
 		/// <summary>Items of this type, not of its base types</summary>
-		ThisItems = 1024,
+		ThisItems = Private,
 		/// <summary>Search only the given object, not its parents</summary>
 		ThisMemberOnly = 2048,
 		/// <summary>Do not search past the enclosing method</summary>
@@ -39,8 +39,8 @@ namespace FastScript.Runtime
 		Internal = Public,
 		ProtectedInternal = Public,
 		AllModifiers = Private | Protected | Public,
-		Members = TypeMember,
-		BaseTypes = BaseItems,
+		Members = TypeMember | Type,
+		BaseTypes = BaseItems | ThisMemberOnly,
 		Locals = MethodLocalItem,
 		Parents = Namespace | Type | BaseItems,
 		Variable = MethodLocalItem,

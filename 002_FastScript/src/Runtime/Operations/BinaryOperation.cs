@@ -51,7 +51,7 @@ namespace FastScript.Runtime.Operations
             }
 
             var enumWorker = new EnumOpWorker(this, Op, Left, Right);
-            if (enumWorker.CanBeUsed)
+            if (enumWorker.CanBeUsed && enumWorker.IsApplicable)
             {
                 _worker = enumWorker;
                 return _worker.IsApplicable;
@@ -127,6 +127,11 @@ namespace FastScript.Runtime.Operations
                 : base(parent, op, left, right)
             {
                 _isNullable = Left.Type.IsNullable || Right.Type.IsNullable;
+                // a non-negative int constant converts to uint/ulong: u - 1 is a uint, ul * 3 a ulong
+                if (op != BinaryOp.Shl && op != BinaryOp.Shr && (LeftTypeCode == TypeCode.UInt32 || LeftTypeCode == TypeCode.UInt64) && right.IsConstantIntFitsIn(LeftTypeCode) && (int)right.GetValue(null) >= 0)
+                    RightTypeCode = LeftTypeCode;
+                else if ((RightTypeCode == TypeCode.UInt32 || RightTypeCode == TypeCode.UInt64) && left.IsConstantIntFitsIn(RightTypeCode) && (int)left.GetValue(null) >= 0)
+                    LeftTypeCode = RightTypeCode;
 
                 if (left is VariableAccessExpression l)
                     Left = l.Variable;
@@ -180,7 +185,10 @@ namespace FastScript.Runtime.Operations
 
             public override object GetValue(DataContext context)
             {
-                return OpHelper.Op(Op, LeftTypeCode, RightTypeCode, Left.GetValue(context), Right.GetValue(context));
+                var result = OpHelper.Op(Op, LeftTypeCode, RightTypeCode, Left.GetValue(context), Right.GetValue(context));
+                if (Type is ReflectionEnumInfo netEnum)
+                    return Enum.ToObject(netEnum.EnumType, result);
+                return Type is EnumInfo enumType ? OpHelper.ExplicitCast(enumType.NullableTypeCodeOrEnum, LeftTypeCode, result) : result;
             }
 
             private void PrepareOperands()

@@ -34,7 +34,8 @@ namespace FastScript.Runtime.Operations
                 }
             }
 
-            return OpHelper.ExplicitCast(_castTypeCode, _typeCode, value);
+            var result = OpHelper.ExplicitCast(_castTypeCode, _typeCode, value);
+            return CastType is ReflectionEnumInfo enumType ? Enum.ToObject(enumType.EnumType, result) : result;
         }
 
         private bool InitOpMethod()

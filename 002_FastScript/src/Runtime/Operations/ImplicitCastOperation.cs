@@ -26,7 +26,8 @@ namespace FastScript.Runtime.Operations
                 throw new ArgumentNullException(nameof(Operand));
 
             _implicitCastOp ??= new ImplicitCastOp(Operand.Type, CastType);
-            return _implicitCastOp.GetValue(Operand.GetValue(context));
+            var result = _implicitCastOp.GetValue(Operand.GetValue(context));
+            return CastType is ReflectionEnumInfo enumType ? Enum.ToObject(enumType.EnumType, result) : result;
         }
 
         /// <summary>

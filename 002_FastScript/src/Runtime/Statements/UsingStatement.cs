@@ -79,7 +79,10 @@ namespace FastScript.Runtime.Statements
 
             if (value is DataContext ctx)
             {
-                var typeDispose = ctx.FindOwner<ScriptTypeInfo>().Find("Dispose") as ScriptMethodInfo;
+                var owner = ctx.FindOwner<ScriptTypeInfo>();
+                var typeDispose = owner.IMT.GetImplementation(owner.ToType(typeof(IDisposable)).Find("Dispose") as IInterfaceMember) as ScriptMethodInfo;
+                if (typeDispose != null && typeDispose.IsVirtual)
+                    typeDispose = owner.VMT.Get(((IVirtualMember)typeDispose).VmtSlot) as ScriptMethodInfo;
                 typeDispose?.Invoke(ctx, null);
                 return;
             }

@@ -38,6 +38,8 @@ namespace FastScript.Runtime.Expressions
             {
                 arr.SetValue(Initializers[i].GetValue(context), i);
             }
+            for (int i = initializerCount; arr.Rank == 1 && Type.GetElementType() is Types.ScriptTypeInfo { IsValueType: true } structType && i < arr.Length; i++)
+                arr.SetValue(structType.CreateInstance(), i);
 
             return arr;
         }

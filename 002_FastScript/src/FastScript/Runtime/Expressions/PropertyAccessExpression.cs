@@ -27,7 +27,7 @@ namespace FastScript.Runtime.Expressions
 
             if (UseVMT && property.IsVirtual)
             {
-                property = GetMostDerivedVirtual(Property, parentValue) as PropertyInfo;
+                property = GetMostDerivedVirtual(property, parentValue) as PropertyInfo;
             }
 
             return property;

@@ -114,7 +114,8 @@ namespace FastScript.Runtime.Operations
             {
                 get
                 {
-                    return RuntimeMixins.ToType(Parent, OpHelper.OpResult(Op, TypeCode));
+                    var type = OpHelper.OpResult(Op, TypeCode);
+                    return RuntimeMixins.ToType(Parent, type != null && Operand.Type.IsNullable ? typeof(Nullable<>).MakeGenericType(type) : type);
                 }
             }
 
@@ -191,7 +192,8 @@ namespace FastScript.Runtime.Operations
 
             public override object GetValue(DataContext context)
             {
-                return OpHelper.Op(Op, TypeCode, Operand.GetValue(context));
+                var result = OpHelper.ExplicitCast(TypeCode, TypeCode, OpHelper.Op(Op, TypeCode, Operand.GetValue(context)));
+                return Operand.Type is ReflectionEnumInfo netEnum ? Enum.ToObject(netEnum.EnumType, result) : result;
             }
 
             private void PrepareOperand()

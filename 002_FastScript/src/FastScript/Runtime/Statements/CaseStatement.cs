@@ -28,7 +28,9 @@ namespace FastScript.Runtime.Statements
       var swtc = Parent as SwitchStatement;
       var exactType = swtc?.Expression?.Type;
       if (exactType != null)
-        Value = OpHelper.ExplicitCast(exactType.TypeCode, Expression.Type.TypeCode, Value);
+        Value = OpHelper.ExplicitCast(exactType.NullableTypeCodeOrEnum, Expression.Type.TypeCode, Value);
+      if (exactType is ReflectionEnumInfo enumType)
+        Value = Enum.ToObject(enumType.EnumType, Value);
     }
 
     public CaseStatement(RuntimeObject parent) :

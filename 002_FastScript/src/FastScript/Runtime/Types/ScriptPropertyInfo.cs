@@ -97,14 +97,14 @@ namespace FastScript.Runtime.Types
         {
             if (BackingField == null)
                 return GetMethod.Invoke(instance, args);
-            return BackingField.GetValue(instance);
+            return Type is ScriptTypeInfo { IsValueType: true } ? TypeHelper.DefensiveCopyStruct(BackingField.GetValue(instance)) : BackingField.GetValue(instance);
         }
 
 		public override object GetValue(object instance, DataContext callingContext, Expression[] args)
 		{
 			if (BackingField == null)
 				return GetMethod.Invoke(instance, callingContext, args);
-			return BackingField.GetValue(instance);
+			return Type is ScriptTypeInfo { IsValueType: true } ? TypeHelper.DefensiveCopyStruct(BackingField.GetValue(instance)) : BackingField.GetValue(instance);
 		}
 
 		public override void SetValue(object instance, object value, object[] args)

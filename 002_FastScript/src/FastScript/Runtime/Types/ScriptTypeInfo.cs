@@ -412,7 +412,7 @@ namespace FastScript.Runtime.Types
             StaticContext.GetDataContext();
 
             ScriptConstructorInfo[] constructors = GetConstructors(false).ToArray();
-            if (constructors.Length == 0 && args.Length == 0)
+            if ((constructors.Length == 0 || IsValueType) && args.Length == 0)
             {
                 ScriptTypeInfo baseType = BaseType as ScriptTypeInfo;
                 DataContext result = baseType?.CreateInstance();
@@ -421,8 +421,17 @@ namespace FastScript.Runtime.Types
                 return context;
             }
 
-            TypeInfo[] paramTypes = args.Select(x => this.ToType(x?.GetType()) ?? Null).ToArray();
+            TypeInfo[] paramTypes = args.Select(x => x is DataContext dc ? dc.Owner as TypeInfo : this.ToType(x?.GetType()) ?? Null).ToArray();
             var constructor = (ScriptConstructorInfo)MethodBinder.BindToMember(constructors, null, paramTypes);
+            List<Parameter> parameters = constructor.Parameters;
+            int count = parameters.Count;
+            if (count > 0 && parameters[count - 1].IsParamArray && !(args.Length == count && parameters[count - 1].Type.IsImplicitlyAssignableFrom(paramTypes[count - 1])))
+            {
+                Array array = Array.CreateInstance(parameters[count - 1].Type.GetElementType().UnderlyingSystemType, args.Length - count + 1);
+                Array.Copy(args, count - 1, array, 0, array.Length);
+                args = args.Take(count - 1).Append(array).ToArray();
+            }
+            args = args.Concat(parameters.Skip(args.Length).Select(x => x.DefaultValue)).ToArray();
             return constructor.Invoke(args) as DataContext;
         }
 

@@ -64,7 +64,7 @@ namespace FastScript.Runtime.Types
         }
       }
 
-      return false;
+      return type.BaseType != null && type.BaseType.ImplementsInterface(iface);
     }
 
     public static IEnumerable<TypeInfo> GetAllInterfaces(this TypeInfo type)

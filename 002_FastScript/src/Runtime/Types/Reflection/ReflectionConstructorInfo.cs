@@ -30,7 +30,7 @@ namespace FastScript.Runtime.Types
         {
             var context = CreateContext();
             SetParameters(context, args);
-            var result = Constructor.Invoke(context.Data);
+            var result = Constructor.Invoke(BindingFlags.DoNotWrapExceptions, null, context.Data, null);
             CopyOutParameters(context, args);
             return result;
         }
@@ -39,7 +39,7 @@ namespace FastScript.Runtime.Types
         {
             var context = CreateContext();
             SetParameters(context, callingContext, args);
-            var result = Constructor.Invoke(context.Data);
+            var result = Constructor.Invoke(BindingFlags.DoNotWrapExceptions, null, context.Data, null);
             CopyOutParameters(context, callingContext, args);
             return result;
         }

@@ -10,13 +10,17 @@ namespace FastScript.Runtime.Types
 
         public override Modifiers Modifiers => Modifiers.Public;
 
+        public override TypeInfo BaseType => this.ToType(typeof(Enum));
+
+        public override Type UnderlyingSystemType => EnumType;
+
         private void Items_Init(object sender, EventArgs e)
         {
             var names = EnumType.GetEnumNames();
             var values = EnumType.GetEnumValues();
             for (int i = 0; i < names.Length; i++)
             {
-                new ReflectionEnumMemberInfo(this, names[i], Convert.ChangeType(values.GetValue(i), this.EnumUnderlyingSystemType));
+                new ReflectionEnumMemberInfo(this, names[i], values.GetValue(i));
             }
         }
 

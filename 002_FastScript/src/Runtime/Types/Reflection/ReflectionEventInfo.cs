@@ -21,7 +21,7 @@ namespace FastScript.Runtime.Types
 
         public override TypeInfo DeclaringType => Parent as TypeInfo;
 
-        public override Modifiers Modifiers => Modifiers.Public;
+        public override Modifiers Modifiers => Event.AddMethod.IsStatic ? Modifiers.Public | Modifiers.Static : Modifiers.Public;
 
         private DelegateWrapper GetWrapper(object target)
         {
@@ -31,10 +31,10 @@ namespace FastScript.Runtime.Types
                 {
                     _wrappers = new Dictionary<object, DelegateWrapper>();
                 }
-                if (!_wrappers.TryGetValue(target, out var @delegate))
+                if (!_wrappers.TryGetValue(target ?? this, out var @delegate))
                 {
                     @delegate = new DelegateWrapper(this);
-                    _wrappers.Add(target, @delegate);
+                    _wrappers.Add(target ?? this, @delegate);
                 }
                 return @delegate;
             }

@@ -54,7 +54,7 @@ namespace FastScript.Runtime.Types
         {
             var context = CreateContext();
             SetParameters(context, args);
-            var result = Method.Invoke(instance, context.Data);
+            var result = Method.Invoke(instance, BindingFlags.DoNotWrapExceptions, null, context.Data, null);
             CopyOutParameters(context, args);
             return result;
         }
@@ -63,7 +63,7 @@ namespace FastScript.Runtime.Types
         {
             var context = CreateContext();
             SetParameters(context, callingContext, args);
-            var result = Method.Invoke(instance, context.Data);
+            var result = Method.Invoke(instance, BindingFlags.DoNotWrapExceptions, null, context.Data, null);
             CopyOutParameters(context, callingContext, args);
             return result;
         }

@@ -16,7 +16,7 @@ namespace FastScript.Runtime.Types
                 var paramMod = ParameterModifier.None;
                 if (fsParamType.IsByRef)
                 {
-                    paramMod = ParameterModifier.Ref;
+                    paramMod = param.IsIn ? ParameterModifier.In : ParameterModifier.Ref;
                     fsParamType = fsParamType.GetElementType();
                 }
                 if (param.IsOut)

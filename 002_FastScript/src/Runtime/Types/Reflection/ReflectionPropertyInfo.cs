@@ -46,7 +46,7 @@ namespace FastScript.Runtime.Types
             var context = CreateContext();
             SetParameters(context, args);
 
-            return Property.GetValue(instance, Parameters.Count > 0 ? context.Data : null);
+            return Property.GetValue(instance, BindingFlags.DoNotWrapExceptions, null, Parameters.Count > 0 ? context.Data : null, null);
         }
 
         public override object GetValue(object instance, DataContext callingContext, Expression[] args)
@@ -54,7 +54,7 @@ namespace FastScript.Runtime.Types
             var context = CreateContext();
             SetParameters(context, callingContext, args);
 
-            return Property.GetValue(instance, Parameters.Count > 0 ? context.Data : null);
+            return Property.GetValue(instance, BindingFlags.DoNotWrapExceptions, null, Parameters.Count > 0 ? context.Data : null, null);
         }
 
 
@@ -62,14 +62,14 @@ namespace FastScript.Runtime.Types
         {
             var context = CreateContext();
             SetParameters(context, args);
-            Property.SetValue(instance, value, Parameters.Count > 0 ? context.Data : null);
+            Property.SetValue(instance, value, BindingFlags.DoNotWrapExceptions, null, Parameters.Count > 0 ? context.Data : null, null);
         }
 
         public override void SetValue(object instance, object value, DataContext callingContext, Expression[] args)
         {
             var context = CreateContext();
             SetParameters(context, callingContext, args);
-            Property.SetValue(instance, value, Parameters.Count > 0 ? context.Data : null);
+            Property.SetValue(instance, value, BindingFlags.DoNotWrapExceptions, null, Parameters.Count > 0 ? context.Data : null, null);
         }
 
         public ReflectionPropertyInfo(RuntimeObject parent, System.Reflection.PropertyInfo property) : base(parent)

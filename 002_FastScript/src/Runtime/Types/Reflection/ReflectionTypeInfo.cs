@@ -123,7 +123,14 @@ namespace FastScript.Runtime.Types
                 const BindingFlags flags = BindingFlags.Public | BindingFlags.Instance | BindingFlags.Static | BindingFlags.DeclaredOnly;
                 foreach (var nested in _type.GetNestedTypes(flags))
                 {
-                    new ReflectionTypeInfo(this, nested);
+                    if (nested.IsEnum)
+                    {
+                        new ReflectionEnumInfo(this, nested);
+                    }
+                    else
+                    {
+                        new ReflectionTypeInfo(this, nested);
+                    }
                 }
 
                 foreach (var field in _type.GetFields(flags))

@@ -26,7 +26,7 @@ namespace FastScript.Runtime.Types
 
         private static bool HasScriptTypes(TypeInfo[] types)
         {
-            return types.Where(x => x is ScriptTypeInfo).Any();
+            return types.Where(x => x is ScriptTypeInfo || x is WrappedType).Any();
         }
 
         private static string GetGenericTypeName(TypeInfo[] genericArguments)
