@@ -74,14 +74,17 @@ namespace Zoo
     }
 
     [Theory]
-    [InlineData("System.Console.Write(O.N.V + new O.N().W);\nclass O { public class N { public const int V = 1; public int W = 2; } }", "3")]
+    [InlineData("System.Console.Write(O.N.V + new O.N().W + new D().M());\nclass O { public class N { public const int V = 1; public int W = 2; } }\n" +
+      "class D : O { N n = new N(); public int M() => n.W; }", "5")]
     [InlineData("I i = new D(); System.Console.Write(i.M() + ((I)new D()).M() + i.P);\ninterface I { int M(); int P { get; } }\n" +
       "class B : I { public int M() => 1; public virtual int P => 1; }\nclass D : B { public override int P => 5; }", "7")]
     [InlineData("System.Console.Write(new P(\"x\").S);\nclass B { public string S; protected B(string s) { S = s; } }\n" +
       "partial class P : B { public P(string s) : base(s) { } }\npartial class P { }", "x")]
     [InlineData("System.Console.Write(C.F(1) + C.F(1, 2, 3));\n" +
       "class C { public static string F(int a, int b = 7, params int[] r) => a + \" \" + b + \" \" + r.Length + \";\"; }", "1 7 0;1 2 1;")]
-    public void NestedTypesBaseInterfacesPartialBasesAndParamsAfterDefaultsBind(string source, string expected)
+    [InlineData("var k = new K(); System.Console.Write((k != null) + \" \" + (k == null));\n" +
+      "class K { public override bool Equals(object o) { System.Console.Write(\"E\"); return true; } }", "True False")]
+    public void NamesBindAndDispatchAsInCSharp(string source, string expected)
     {
       Assert.Equal(expected, ScriptRunner.Run(source));
     }
@@ -100,6 +103,13 @@ abstract class A { public abstract void F(); public abstract int Q { get; } publ
 class B : A { }
 class C : I { }
 class D : A { public override void F() { } public override string V() => """"; public override void Z() { } public override int Q => 1; }"));
+    }
+
+    [Fact]
+    public void PrivateMembersOfBaseClassAreNotFoundInDerivedClass()
+    {
+      Assert.Equal(new[] { "test.cs(2,26): error cs69: The name 'p' does not exist in the current context" },
+        ScriptRunner.Errors("class A { private int p; protected int q; }\nclass B : A { int M() => p + q; }"));
     }
   }
 }

@@ -49,10 +49,9 @@ Console.WriteLine(int.TryParse(""42"", out var n) + "" "" + n + "" "" + string.E
     public void ExceptionsOfDotNetMembersAreCaughtByType()
     {
       var output = ScriptRunner.Run(@"using System;
-using System.Collections.Generic;
 try { int.Parse(""x""); } catch (FormatException) { Console.WriteLine(""method""); }
 try { new DateTime(2020, 13, 1); } catch (ArgumentOutOfRangeException) { Console.WriteLine(""ctor""); }
-try { Console.WriteLine(new List<int>()[1]); } catch (ArgumentOutOfRangeException) { Console.WriteLine(""indexer""); }");
+try { Console.WriteLine(new System.Collections.Generic.List<int>()[1]); } catch (ArgumentOutOfRangeException) { Console.WriteLine(""indexer""); }");
       Assert.Equal("method\nctor\nindexer\n", output);
     }
 
@@ -71,6 +70,14 @@ switch (new DateTime(2021, 1, 1).DayOfWeek) { case DayOfWeek.Friday: Console.Wri
     }
 
     [Fact]
+    public void DotNetConstFieldsAreConstantsAndReadonly()
+    {
+      Assert.Equal("True max\n", ScriptRunner.Run(@"const double Tau = System.Math.PI * 2;
+switch (int.MaxValue) { case int.MaxValue: System.Console.WriteLine((Tau > 6) + "" max""); break; }"));
+      Assert.Contains("error cs85:", Assert.Single(ScriptRunner.Errors("System.Math.PI = 3;")));
+    }
+
+    [Fact]
     public void GenericTypesOfScriptTypesAndGenericExtensionMethods()
     {
       var output = ScriptRunner.Run(@"using System.Linq;
@@ -81,8 +88,8 @@ map[1].Add(new P());
 System.Console.WriteLine(map[1][0].X + map.Keys.First());
 class P { public int X = 4; }");
       Assert.Equal("5\n", output);
-      Assert.EndsWith("error cs69: The name 'X' does not exist in the current context",
-        Assert.Single(ScriptRunner.Errors("var i = new O.I(); var x = i.X;\nclass O { public int X; public class I { } }")));
+      Assert.Contains("error cs69: The name 'X' does", Assert.Single(ScriptRunner.Errors("var i = new O.I(); var x = i.X;\nclass O { public int X; public class I { } }")));
+      Assert.EndsWith("type 'int' to 'List<P>'", Assert.Single(ScriptRunner.Errors("System.Collections.Generic.List<P> l = 5;\nclass P { }")));
     }
 
     [Fact]

@@ -45,7 +45,7 @@ namespace FastScript.Runtime
 		Parents = Namespace | Type | BaseItems,
 		Variable = MethodLocalItem,
 		OnlyVariables = MethodLocalItem,
-		TypeOrNamespace = Namespace | Type,
+		TypeOrNamespace = Namespace | Type | BaseItems,
 		LocalModule = ThisMemberOnly,
 		TypeNamespaceDefinitions = Namespace | Type | TypeMember,
 		NamespaceBasedMembers = ThisMemberOnly | Namespace | Type | TypeMember,

@@ -105,7 +105,7 @@ namespace FastScript.Runtime.Types
       if (keyword != null)
         return keyword;
 
-      var name = type.Name;
+      var name = type.IsGenericType ? type.GetGenericTypeDefinition().Name : type.Name;
       if (type.IsGenericType)
       {
         var index = name.IndexOf('`');

@@ -293,9 +293,9 @@ namespace FastScript.Runtime.Utils
             switch (op)
             {
                 case BinaryOp.Equal:
-                    return ReferenceEquals(l, r) || (l != null && l.Equals(r));
+                    return ReferenceEquals(l, r);
                 case BinaryOp.NotEqual:
-                    return !(ReferenceEquals(l, r) || (l != null && l.Equals(r)));
+                    return !ReferenceEquals(l, r);
                 case BinaryOp.LessThan:
                 case BinaryOp.LessOrEqual:
                 case BinaryOp.GreaterThan:

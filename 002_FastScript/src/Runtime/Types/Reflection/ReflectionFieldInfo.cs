@@ -12,10 +12,10 @@ namespace FastScript.Runtime.Types
 
         public override bool IsReadonly(RuntimeObject caller)
         {
-            return Field.IsInitOnly;
+            return Field.IsInitOnly || Field.IsLiteral;
         }
 
-        public override bool IsConstant => false;
+        public override bool IsConstant => Field.IsLiteral;
 
         public override object GetValue(object instance)
         {
