@@ -84,6 +84,8 @@ namespace Zoo
       "class C { public static string F(int a, int b = 7, params int[] r) => a + \" \" + b + \" \" + r.Length + \";\"; }", "1 7 0;1 2 1;")]
     [InlineData("var k = new K(); System.Console.Write((k != null) + \" \" + (k == null));\n" +
       "class K { public override bool Equals(object o) { System.Console.Write(\"E\"); return true; } }", "True False")]
+    [InlineData("foreach (var x in new C().All()) System.Console.Write(x.V);\nclass C { public int V = 1; public System.Collections.Generic.IEnumerable<C> All() " +
+      "{ var l = new System.Collections.Generic.List<C>(); l.Add(this); l.Add(this); return l; } }", "11")]
     public void NamesBindAndDispatchAsInCSharp(string source, string expected)
     {
       Assert.Equal(expected, ScriptRunner.Run(source));

@@ -281,7 +281,7 @@ namespace FastScript.Runtime.Types
 
         private static TypeInfo MakeWrappedInterfaceInternal(TypeInfo parent, string typeName, TypeInfo openInterface, TypeInfo closedInterface, TypeMap typeMap)
         {
-            var wrapped = new WrappedType(parent, typeName, null, MapGenericArguments(openInterface, closedInterface, typeMap));
+            var wrapped = new WrappedType(parent, typeName, MapInterfaces(openInterface, closedInterface, typeMap), MapGenericArguments(openInterface, closedInterface, typeMap));
             WrapMembers(wrapped, openInterface, closedInterface, typeMap);
             return wrapped;
         }
