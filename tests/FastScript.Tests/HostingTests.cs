@@ -58,10 +58,11 @@ namespace FastScript.Tests
     public Opt(Opt other) { S = ""copy "" + other.S; }
     public Opt(int a, string b = ""d"") { S = a + b; }
     public Opt(string head, params int[] rest) { S = head + rest.Length; }
+    public Opt(double a, int b = 2, params int[] rest) { S = a + "" "" + b + rest.Length; }
 }", "Opt");
       string S(params object[] args) => (string)type.GetField("S").GetValue(type.CreateInstance(args));
-      Assert.Equal(new[] { "1d", "1x", "h3", "h0", "h2", "copy 1d" },
-        new[] { S(1), S(1, "x"), S("h", 1, 2, 3), S("h"), S("h", new[] { 4, 5 }), S(type.CreateInstance(1)) });
+      Assert.Equal(new[] { "1d", "1x", "h3", "h0", "h2", "copy 1d", "1.5 20" },
+        new[] { S(1), S(1, "x"), S("h", 1, 2, 3), S("h"), S("h", new[] { 4, 5 }), S(type.CreateInstance(1)), S(1.5) });
     }
 
     [Fact]

@@ -425,6 +425,8 @@ namespace FastScript.Runtime.Types
             var constructor = (ScriptConstructorInfo)MethodBinder.BindToMember(constructors, null, paramTypes);
             List<Parameter> parameters = constructor.Parameters;
             int count = parameters.Count;
+            if (args.Length < count - 1)
+                args = args.Concat(parameters.Skip(args.Length).Take(count - 1 - args.Length).Select(x => x.DefaultValue)).ToArray();
             if (count > 0 && parameters[count - 1].IsParamArray && !(args.Length == count && parameters[count - 1].Type.IsImplicitlyAssignableFrom(paramTypes[count - 1])))
             {
                 Array array = Array.CreateInstance(parameters[count - 1].Type.GetElementType().UnderlyingSystemType, args.Length - count + 1);
