@@ -78,7 +78,7 @@ namespace Zoo
       "class D : O { N n = new N(); public int M() => n.W; }", "5")]
     [InlineData("I i = new D(); System.Console.Write(i.M() + ((I)new D()).M() + i.P);\ninterface I { int M(); int P { get; } }\n" +
       "class B : I { public int M() => 1; public virtual int P => 1; }\nclass D : B { public override int P => 5; }", "7")]
-    [InlineData("System.Console.Write(new P(\"x\").S);\nclass B { public string S; protected B(string s) { S = s; } }\n" +
+    [InlineData("System.Console.Write(new P(\"x\").S);\npartial class P { }\nclass B { public string S; protected B(string s) { S = s; } }\n" +
       "partial class P : B { public P(string s) : base(s) { } }\npartial class P { }", "x")]
     [InlineData("System.Console.Write(C.F(1) + C.F(1, 2, 3));\n" +
       "class C { public static string F(int a, int b = 7, params int[] r) => a + \" \" + b + \" \" + r.Length + \";\"; }", "1 7 0;1 2 1;")]
