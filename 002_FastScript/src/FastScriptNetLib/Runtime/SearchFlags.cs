@@ -29,7 +29,7 @@ namespace FastScript.Runtime
 		MethodLocalItem = 256,
 		/// <summary>Search also the base types</summary>
 		BaseItems = 512,
-		/// <summary>Items of this type, not of its base types</summary>
+		/// <summary>Items only this type sees: its private members, cleared when the search goes on to the base types</summary>
 		ThisItems = Private,
 		/// <summary>Search only the given object, not its parents</summary>
 		ThisMemberOnly = 2048,
