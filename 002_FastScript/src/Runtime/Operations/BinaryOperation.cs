@@ -186,8 +186,8 @@ namespace FastScript.Runtime.Operations
             public override object GetValue(DataContext context)
             {
                 var result = OpHelper.Op(Op, LeftTypeCode, RightTypeCode, Left.GetValue(context), Right.GetValue(context));
-                if (Type is ReflectionEnumInfo netEnum)
-                    return Enum.ToObject(netEnum.EnumType, result);
+                if (Type is ReflectionEnumInfo)
+                    return EnumOpHelper.ToEnumValue(Type, result);
                 return Type is EnumInfo enumType ? OpHelper.ExplicitCast(enumType.NullableTypeCodeOrEnum, LeftTypeCode, result) : result;
             }
 

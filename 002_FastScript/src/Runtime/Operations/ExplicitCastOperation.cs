@@ -35,7 +35,7 @@ namespace FastScript.Runtime.Operations
             }
 
             var result = OpHelper.ExplicitCast(_castTypeCode, _typeCode, value);
-            return CastType is ReflectionEnumInfo enumType ? Enum.ToObject(enumType.EnumType, result) : result;
+            return EnumOpHelper.ToEnumValue(CastType, result);
         }
 
         private bool InitOpMethod()

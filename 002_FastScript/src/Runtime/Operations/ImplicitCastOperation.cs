@@ -1,5 +1,6 @@
 using System;
 using FastScript.Runtime.Types;
+using FastScript.Runtime.Utils;
 
 namespace FastScript.Runtime.Operations
 {
@@ -27,7 +28,7 @@ namespace FastScript.Runtime.Operations
 
             _implicitCastOp ??= new ImplicitCastOp(Operand.Type, CastType);
             var result = _implicitCastOp.GetValue(Operand.GetValue(context));
-            return CastType is ReflectionEnumInfo enumType ? Enum.ToObject(enumType.EnumType, result) : result;
+            return EnumOpHelper.ToEnumValue(CastType, result);
         }
 
         /// <summary>

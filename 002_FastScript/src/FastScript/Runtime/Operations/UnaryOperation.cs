@@ -193,7 +193,7 @@ namespace FastScript.Runtime.Operations
             public override object GetValue(DataContext context)
             {
                 var result = OpHelper.ExplicitCast(TypeCode, TypeCode, OpHelper.Op(Op, TypeCode, Operand.GetValue(context)));
-                return Operand.Type is ReflectionEnumInfo netEnum ? Enum.ToObject(netEnum.EnumType, result) : result;
+                return EnumOpHelper.ToEnumValue(Operand.Type, result);
             }
 
             private void PrepareOperand()

@@ -29,8 +29,7 @@ namespace FastScript.Runtime.Statements
       var exactType = swtc?.Expression?.Type;
       if (exactType != null)
         Value = OpHelper.ExplicitCast(exactType.NullableTypeCodeOrEnum, Expression.Type.TypeCode, Value);
-      if (exactType is ReflectionEnumInfo enumType)
-        Value = Enum.ToObject(enumType.EnumType, Value);
+      Value = EnumOpHelper.ToEnumValue(exactType, Value);
     }
 
     public CaseStatement(RuntimeObject parent) :

@@ -105,9 +105,10 @@ namespace FastScript.Runtime.Types
       if (keyword != null)
         return keyword;
 
-      var name = type.IsGenericType ? type.GetGenericTypeDefinition().Name : type.Name;
+      var name = type.Name;
       if (type.IsGenericType)
       {
+        name = type.GetGenericTypeDefinition().Name;
         var index = name.IndexOf('`');
         if (index >= 0)
           name = name.Substring(0, index);

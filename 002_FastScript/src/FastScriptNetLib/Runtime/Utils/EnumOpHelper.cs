@@ -5,6 +5,14 @@ namespace FastScript.Runtime.Utils
 {
 	internal static class EnumOpHelper
 	{
+		/// <summary>
+		/// Gives a value computed as a number the .NET enum type it has (unchanged for other types)
+		/// </summary>
+		public static object ToEnumValue(TypeInfo type, object value)
+		{
+			return type is ReflectionEnumInfo enumType ? Enum.ToObject(enumType.EnumType, value) : value;
+		}
+
 		public static TypeInfo OpResult(UnaryOp op, Expression operand)
 		{
 			if (op == UnaryOp.PreIncr || op == UnaryOp.PreDecr || op == UnaryOp.Complement)
