@@ -18,6 +18,10 @@ namespace FastScript.Tests
       Assert.Equal(new[] { "test.cs(1,22): error cs117: Not all code paths return a value" },
         ScriptRunner.Errors("class P { static int F(int a) { if (a > 0) return 1; } static void Main() { } }"));
       Assert.Equal("2\n", ScriptRunner.Run("int F(int a) { if (a > 0) return 1; return 2; }\nSystem.Console.WriteLine(F(0));"));
+      // each switch section starts from the state before the switch, not from the sections before it
+      Assert.Equal(new[] { "test.cs(3,26): error cs128: Use of unassigned variable 's'" },
+        ScriptRunner.Errors("int k = 3; string s;\nswitch (k) { case 1: s = \"a\"; break; case 2: s = \"b\"; break; }\nSystem.Console.WriteLine(s);"));
+      Assert.Equal("b\n", ScriptRunner.Run("int k = 2; string s;\nswitch (k) { case 1: s = \"a\"; break; case 2: s = \"b\"; break; default: throw new System.Exception(); }\nSystem.Console.WriteLine(s);"));
     }
 
     [Theory]

@@ -653,7 +653,7 @@ namespace FastScript.CSharp
       foreach (Statement statement in EnumerateSwitchStatements(switchStmt))
       {
         _breaks = new List<LocalState>();
-        SetState(entryState);
+        SetState(entryState.Clone());
         Visit(statement);
 
         if (_state.Reachable)
