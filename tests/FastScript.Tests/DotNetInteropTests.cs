@@ -90,6 +90,12 @@ class P { public int X = 4; }");
       Assert.Equal("5\n", output);
       Assert.Contains("error cs69: The name 'X' does", Assert.Single(ScriptRunner.Errors("var i = new O.I(); var x = i.X;\nclass O { public int X; public class I { } }")));
       Assert.EndsWith("type 'int' to 'List<P>'", Assert.Single(ScriptRunner.Errors("System.Collections.Generic.List<P> l = 5;\nclass P { }")));
+      // with System, MemoryExtensions.Contains(this Span<T>) fit an array only by a user-defined conversion
+      Assert.Equal("True False 3 8\n", ScriptRunner.Run(@"using System;
+using System.Linq;
+int[] a = new int[] { 4, 2, 8 };
+string[] w = new string[] { ""x"", ""y"" };
+Console.WriteLine(a.Contains(8) + "" "" + w.Contains(""z"") + "" "" + a.Count() + "" "" + a.Max());"));
     }
 
     [Fact]

@@ -306,7 +306,10 @@ public partial class CSharpInterpreter : InterpreterBase
             list.Add(_root);
             list.AddRange(arguments);
             arguments = list.ToArray();
-            var candidates = TypeHelper.GetExtensionMethods(_root, _incompleteMethodName, _root.Type);
+            // the receiver converts only by identity, reference or boxing, never by a user-defined conversion
+            var candidates = TypeHelper.GetExtensionMethods(_root, _incompleteMethodName, _root.Type)
+                .Where(x => !TryBindToMember(new[] { x }, list.ToArray(), _incompleteMethodTypeArgs, out var made, out _)
+                    || made.Parameters[0].Type.IsAssignableFrom(_root.Type)).ToArray();
             if (candidates.Length == 0)
                 return null;
             if (!TryBindToMember(candidates, arguments, _incompleteMethodTypeArgs, out var member, out error))
