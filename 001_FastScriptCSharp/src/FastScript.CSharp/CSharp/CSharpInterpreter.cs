@@ -306,9 +306,10 @@ public partial class CSharpInterpreter : InterpreterBase
             list.Add(_root);
             list.AddRange(arguments);
             arguments = list.ToArray();
+            var withReceiver = arguments;
             // the receiver converts only by identity, reference or boxing, never by a user-defined conversion
             var candidates = TypeHelper.GetExtensionMethods(_root, _incompleteMethodName, _root.Type)
-                .Where(x => !TryBindToMember(new[] { x }, list.ToArray(), _incompleteMethodTypeArgs, out var made, out _)
+                .Where(x => !TryBindToMember(new[] { x }, withReceiver, _incompleteMethodTypeArgs, out var made, out _)
                     || made.Parameters[0].Type.IsAssignableFrom(_root.Type)).ToArray();
             if (candidates.Length == 0)
                 return null;
