@@ -307,9 +307,11 @@ public partial class CSharpInterpreter : InterpreterBase
             list.AddRange(arguments);
             arguments = list.ToArray();
             var withReceiver = arguments;
-            // the receiver converts only by identity, reference or boxing, never by a user-defined conversion
+            // the receiver converts only by identity, reference or boxing, never by a user-defined conversion:
+            // GetExtensionMethods checks it for a non-generic method, a generic one is checked once made
             var candidates = TypeHelper.GetExtensionMethods(_root, _incompleteMethodName, _root.Type)
-                .Where(x => !TryBindToMember(new[] { x }, withReceiver, _incompleteMethodTypeArgs, out var made, out _)
+                .Where(x => !x.IsGenericMethodDefinition
+                    || !TryBindToMember(new[] { x }, withReceiver, _incompleteMethodTypeArgs, out var made, out _)
                     || made.Parameters[0].Type.IsAssignableFrom(_root.Type)).ToArray();
             if (candidates.Length == 0)
                 return null;
