@@ -22,6 +22,11 @@ namespace FastScript.Tests
       Assert.Equal(new[] { "test.cs(3,26): error cs128: Use of unassigned variable 's'" },
         ScriptRunner.Errors("int k = 3; string s;\nswitch (k) { case 1: s = \"a\"; break; case 2: s = \"b\"; break; }\nSystem.Console.WriteLine(s);"));
       Assert.Equal("b\n", ScriptRunner.Run("int k = 2; string s;\nswitch (k) { case 1: s = \"a\"; break; case 2: s = \"b\"; break; default: throw new System.Exception(); }\nSystem.Console.WriteLine(s);"));
+      // a logical operation outside a condition, and a return in a called local function, leave the code after them checked
+      Assert.Equal(new[] { "test.cs(1,37): error cs128: Use of unassigned variable 'u'" },
+        ScriptRunner.Errors("bool b = 1 > 0 && 2 > 1; int u; b = u > 0;"));
+      Assert.Equal(new[] { "test.cs(1,92): error cs128: Use of unassigned variable 'z'" },
+        ScriptRunner.Errors("class P { static void G(out int r) { int Sq(int x) { return x * x; } r = Sq(2); int z; r = z; } static void Main() { } }"));
     }
 
     [Theory]

@@ -40,9 +40,11 @@ Array.Sort(a);
 int[,] g = new int[2, 3];
 g[1, 2] = 5;
 int[][] j = new int[][] { a, new int[2] };
-Console.WriteLine(string.Join("","", a) + "" "" + g.Length + g[1, 2] + "" "" + j[0][2] + j[1].Length);
+int[][,] k = new int[2][,];
+k[1] = g;
+Console.WriteLine(string.Join("","", a) + "" "" + g.Length + g[1, 2] + "" "" + j[0][2] + j[1].Length + k.Length + k[1][1, 2]);
 Console.WriteLine(int.TryParse(""42"", out var n) + "" "" + n + "" "" + string.Equals(""a"", ""A"", StringComparison.OrdinalIgnoreCase));");
-      Assert.Equal("WORLD7 1-b-2.5\n2 32\na1b2True True2\n1,2,3 65 32\nTrue 42 True\n", output);
+      Assert.Equal("WORLD7 1-b-2.5\n2 32\na1b2True True2\n1,2,3 65 3225\nTrue 42 True\n", output);
     }
 
     [Fact]

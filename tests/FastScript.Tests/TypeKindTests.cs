@@ -68,7 +68,7 @@ w2.Inner.A = 2;
 var a = new S[2];
 a[1].A = 5;
 Console.WriteLine(s.A + "" "" + h.F.A + h.P.A + "" "" + w.Inner.A + "" "" + w2.Inner.A + "" "" + a[1].A);
-struct S { public int A; public S(int a) { A = a; } public void Inc() { A++; } }
+struct S { public int A; public S(int a) : this() { A = a; } public void Inc() { A++; } }
 struct W { public S Inner; }
 class H { public S F; public S Get() { return F; } public S P { get; set; } }");
       Assert.Equal("0 30 1 2 5\n", output);

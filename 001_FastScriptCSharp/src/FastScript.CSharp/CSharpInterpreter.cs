@@ -414,7 +414,7 @@ public partial class CSharpInterpreter : InterpreterBase
     {
         if (item == null)
             return true;
-        if (item is not TypeInfo type || type.IsValueType != isStruct && type.IsInterface != isInterface)
+        if (item is not TypeInfo type || type.IsValueType != isStruct || type.IsInterface != isInterface)
         {
             Error(root, "cs53");
             return false;
@@ -570,7 +570,7 @@ public partial class CSharpInterpreter : InterpreterBase
             while (current != null)
             {
                 ScriptConstructorInfo ctor = current.Constructor as ScriptConstructorInfo;
-                if (ctor.DeclaringType != parentType)
+                if (ctor?.DeclaringType != parentType)
                 {
                     break;
                 }

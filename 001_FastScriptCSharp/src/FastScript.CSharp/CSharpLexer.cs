@@ -447,7 +447,7 @@ public class CSharpLexer : LexerBase
                     digits++;
                 }
 
-                if (digits == 0 || ch != 'x' && digits != max || n > 0x10FFFF)
+                if (digits == 0 || ch != 'x' && digits != max || (uint)n > 0x10FFFF)
                     Error(start, "cs7");
                 else if (n <= 0xFFFF)
                     sb.Append((char)n);

@@ -245,12 +245,9 @@ namespace FastScript.CSharp
 				}
 			}
 
+			foreach (var ranks in root.GetNodes("rank_specifier").Reverse())
+				type = type.MakeArrayType(ranks.GetNodes("rank").Count() + 1);
 			type = type.MakeArrayType(rank);
-			foreach (var ranks in root.GetNodes("rank_specifier"))
-			{
-				rank = ranks.GetNodes("rank").Count() + 1;
-				type = type.MakeArrayType(rank);
-			}
 
 			var expression = new ArrayCreationExpression(parent, type);
 			expression.Arguments = arguments;

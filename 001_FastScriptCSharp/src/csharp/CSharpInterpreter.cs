@@ -192,7 +192,7 @@ namespace FastScript.CSharp
             {
                 o.Error("cs63", new object[]
                 {
-                    o.Type.GetName(),
+                    o.Operand.Type.GetName(),
                     o.CastType.GetName()
                 });
                 return false;

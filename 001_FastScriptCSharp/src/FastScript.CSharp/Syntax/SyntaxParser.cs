@@ -109,9 +109,9 @@ namespace FastScript.CSharp
                     var name = identNode.Text;
                     var declaringType = parent as TypeInfo;
                     if (!CheckName(identNode, declaringType, name))
-                        return;
+                        continue;
                     if (!CheckExistingMembers(identNode, parent, name))
-                        return;
+                        continue;
                     var newMember = new ScriptEnumMemberInfo(parent, name);
                     newMember.SetPos(identNode);
                     _cache.AddEnumMember(memberNode, newMember);

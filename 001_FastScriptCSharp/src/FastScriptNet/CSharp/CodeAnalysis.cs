@@ -113,7 +113,10 @@ namespace FastScript.CSharp
 
     private void VisitCondition(Expression expr)
     {
-      Visit(expr);
+      if (expr is BinaryOperation op && (op.Op == BinaryOp.LogicalAnd || op.Op == BinaryOp.LogicalOr))
+        VisitBinaryLogicalOperation(op);
+      else
+        Visit(expr);
       bool? constant = ConstantBool(expr);
       if (expr is null || constant == true)
       {
@@ -284,9 +287,16 @@ namespace FastScript.CSharp
         if (_visitingMethods.Contains(method))
           return;
 
+        var returns = _returns;
+        _returns = new List<LocalState>();
         _visitingMethods.Add(method);
         Visit(method.Body);
         _visitingMethods.Remove(method);
+        // a return in the local function goes back to the caller
+        foreach (var state in _returns)
+          _state.IntersectWith(state);
+        _state.Reachable = true;
+        _returns = returns;
       }
     }
 
@@ -420,7 +430,10 @@ namespace FastScript.CSharp
     private void VisitBinaryOperation(BinaryOperation op)
     {
       if (op.Op == BinaryOp.LogicalAnd || op.Op == BinaryOp.LogicalOr)
+      {
         VisitBinaryLogicalOperation(op);
+        Unsplit();
+      }
       else
       {
         Visit(op.Left);
@@ -608,7 +621,10 @@ namespace FastScript.CSharp
     private void VisitReturnStatement(ReturnStatement returnStmt)
     {
       Visit(returnStmt.Expression);
-      Return(returnStmt);
+      if (_visitingMethods.Count > 0)
+        _returns.Add(_state.Clone());
+      else
+        Return(returnStmt);
       SetUnreachable();
     }
 
@@ -673,6 +689,7 @@ namespace FastScript.CSharp
 
     private void VisitThrowStatement(ThrowStatement throwStmt)
     {
+      Visit(throwStmt.Expression);
       SetState(LocalState.UnreachableAllSet(_variables.Count));
     }
 
@@ -691,9 +708,13 @@ namespace FastScript.CSharp
 
       // Note that a try statement is reachable from its end 
       // and from its catch blocks, but not from the finally block.
-      
-      SetState(endState);
+      // The finally block may run from any point of the try block, so it starts from the state before it.
+      SetState(tryState);
       Visit(tryStmt.FinallyStatement);
+      for (int i = 0; i < _variables.Count; i++)
+        endState[i] |= _state[i];
+      endState.Reachable &= _state.Reachable;
+      SetState(endState);
     }
 
     private void VisitUsingStatement(UsingStatement usingStmt)
@@ -770,6 +791,7 @@ namespace FastScript.CSharp
     private ReadOnlyCollection<Variable> _variables;
     private List<LocalState> _breaks;
     private List<LocalState> _continues;
+    private List<LocalState> _returns;
     private HashSet<ScriptMethodInfo> _visitingMethods = new HashSet<ScriptMethodInfo>();
     private bool _error;
     private LocalState _state, _stateWhenTrue, _stateWhenFalse;

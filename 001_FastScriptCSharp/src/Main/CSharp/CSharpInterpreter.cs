@@ -654,7 +654,7 @@ namespace FastScript.CSharp
             type = nullableType;
          }
 
-         foreach (var rankSpecifier in root.GetNodes("rank_specifier"))
+         foreach (var rankSpecifier in root.GetNodes("rank_specifier").Reverse())
          {
             var dimensions = rankSpecifier.GetNodes("rank").Count() + 1;
             type = type.MakeArrayType(dimensions);
