@@ -39,11 +39,12 @@ Console.WriteLine(a[0] + a[1] + s + (i as object as string == null) + typeof(int
     {
       var output = Eval(@"string s = ""x""; W w = null;
 Console.WriteLine(false && F() || true || F());
-Console.WriteLine(s ?? G()); Console.WriteLine(w?.M(G()) == null); s ??= G();
+Console.WriteLine(s ?? G()); Console.WriteLine(w?.M(G()) == null); s ??= G(); Console.WriteLine(w?.D(G()) == null);
 static bool F() { Console.WriteLine(""F""); return true; }
 static string G() { Console.WriteLine(""G""); return ""g""; }
-class W { public string M(string a) => a; }");
-      Assert.Equal("True\nx\nTrue", output);
+class W { public string M(string a) => a; public Conv D; }
+delegate string Conv(string a);");
+      Assert.Equal("True\nx\nTrue\nTrue", output);
     }
 
     [Theory]

@@ -63,6 +63,9 @@ namespace FastScript.Tests
       string S(params object[] args) => (string)type.GetField("S").GetValue(type.CreateInstance(args));
       Assert.Equal(new[] { "1d", "1x", "h3", "h0", "h2", "copy 1d", "1.5 20" },
         new[] { S(1), S(1, "x"), S("h", 1, 2, 3), S("h"), S("h", new[] { 4, 5 }), S(type.CreateInstance(1)), S(1.5) });
+      // constructors are not inherited
+      var sub = Compile("public class A { public A(int a) { } public A(string s) { } }\npublic class B : A { public B() : base(1) { } }", "B");
+      Assert.Equal(new[] { 0 }, sub.GetConstructors().Select(c => c.Parameters.Count));
     }
 
     [Fact]

@@ -31,11 +31,15 @@ public class ScriptConstFieldInfo : ScriptFieldBase
     _isInitializing = true;
 
     // We cannot use the data context technique for this type
-
-    _value = Initializer?.GetValue(null);
-
-    _isInitializing = false;
-    _isInitialized = true;
+    try
+    {
+      _value = Initializer?.GetValue(null);
+      _isInitialized = true;
+    }
+    finally
+    {
+      _isInitializing = false;
+    }
   }
 
   public override object GetValue(object instance)

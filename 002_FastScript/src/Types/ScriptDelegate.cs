@@ -38,7 +38,7 @@ public class ScriptDelegate : RuntimeObject
       return;
     }
 
-    foreach (var e in d._invocationList)
+    foreach (var e in d._invocationList.ToArray())
     {
       for (var i = _invocationList.Count - 1; i >= 0; i--)
       {

@@ -29,26 +29,30 @@ public class ScriptEnumMemberInfo : ScriptFieldBase
     }
 
     _isInitializing = true;
-
-    _value = Initializer?.GetValue(null) ?? value;
-
-    if (_value == null)
+    try
     {
-      throw new StackOverflowException();
+      _value = Initializer?.GetValue(null) ?? value;
+
+      if (_value == null)
+      {
+        throw new StackOverflowException();
+      }
+
+      var typeCode = this.ToType(_value.GetType()).TypeCode;
+      var enumTypeCode = Type.NullableTypeCodeOrEnum;
+
+      if (!ConstHelper.NumericValueFitsIn(_value, enumTypeCode))
+      {
+        throw new ArgumentOutOfRangeException();
+      }
+
+      _value = OpHelper.ExplicitCast(enumTypeCode, typeCode, _value);
+      _isInitialized = true;
     }
-
-    var typeCode = this.ToType(_value.GetType()).TypeCode;
-    var enumTypeCode = Type.NullableTypeCodeOrEnum;
-
-    if (!ConstHelper.NumericValueFitsIn(_value, enumTypeCode))
+    finally
     {
-      throw new ArgumentOutOfRangeException();
+      _isInitializing = false;
     }
-
-    _value = OpHelper.ExplicitCast(enumTypeCode, typeCode, _value);
-
-    _isInitializing = false;
-    _isInitialized = true;
 
     return _value;
   }

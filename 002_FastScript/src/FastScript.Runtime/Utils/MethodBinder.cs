@@ -229,6 +229,11 @@ namespace FastScript.Runtime.Utils
       var secondToFirst = first.IsSystemObject || first.IsImplicitlyAssignableFrom(second);
       if (firstToSecond != secondToFirst)
         return firstToSecond ? 1 : -1;
+      // neither converts to the other: a signed integral type is better than an unsigned one
+      if (OpHelper.IsSigned(first.TypeCode) && OpHelper.IsUnsigned(second.TypeCode))
+        return 1;
+      if (OpHelper.IsUnsigned(first.TypeCode) && OpHelper.IsSigned(second.TypeCode))
+        return -1;
       return 0;
     }
 

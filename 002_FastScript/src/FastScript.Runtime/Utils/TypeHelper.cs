@@ -42,9 +42,9 @@ namespace FastScript.Runtime.Utils
       if (leftCode == TypeCode.Boolean || leftCode == TypeCode.DateTime || leftCode == TypeCode.String)
         return rightCode == leftCode;
 
-      // all numeric types will cascade to each other
+      // all numeric types will cascade to each other, but a signed type does not convert to an unsigned one
       if (leftCode >= TypeCode.Char && leftCode <= TypeCode.Decimal)
-        return leftCode >= rightCode && rightCode >= TypeCode.Char;
+        return leftCode >= rightCode && rightCode >= TypeCode.Char && !(OpHelper.IsSigned(rightCode) && OpHelper.IsUnsigned(leftCode));
 
       return left.IsAssignableFrom(right);
     }

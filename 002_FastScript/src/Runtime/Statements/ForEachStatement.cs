@@ -21,19 +21,26 @@ namespace FastScript.Runtime.Statements
 
             IEnumerable enumerable = (IEnumerable)Expression.GetValue(context);
             if (enumerable == null)
-                throw new ArgumentException("Expression", "Expression must return IEnumerable");
+                throw new ArgumentException("Expression must return IEnumerable", "Expression");
 
             IEnumerator enumerator = enumerable.GetEnumerator();
-            while (enumerator.MoveNext())
+            try
             {
-                Variable.SetValue(context, _implicitCastOp != null ? _implicitCastOp.GetValue(enumerator.Current) : enumerator.Current);
-                State state = Execute(Statement, context);
-                if (state == State.Break)
-                    break;
-                if (state == State.Continue)
-                    continue;
-                if (state == State.Return)
-                    return state;
+                while (enumerator.MoveNext())
+                {
+                    Variable.SetValue(context, _implicitCastOp != null ? _implicitCastOp.GetValue(enumerator.Current) : enumerator.Current);
+                    State state = Execute(Statement, context);
+                    if (state == State.Break)
+                        break;
+                    if (state == State.Continue)
+                        continue;
+                    if (state == State.Return)
+                        return state;
+                }
+            }
+            finally
+            {
+                (enumerator as IDisposable)?.Dispose();
             }
 
             return State.None;

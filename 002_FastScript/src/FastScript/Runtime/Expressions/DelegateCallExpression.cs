@@ -16,6 +16,11 @@ namespace FastScript.Runtime.Expressions
         public override object GetValue(DataContext context)
         {
             var d = GetParentValue(context) as ScriptDelegate;
+            if (HasNullConditionalOperator && d == null)
+            {
+                return null;
+            }
+
             return d.Invoke(context, Arguments);
         }
 

@@ -70,8 +70,17 @@ namespace FastScript.Runtime.Types
                     if (_context == null)
                     {
                         _context = CreateContext();
-                        InitFields(_context, true);
-                        Owner.CallStaticConstructor();
+                        try
+                        {
+                            InitFields(_context, true);
+                            Owner.CallStaticConstructor();
+                        }
+                        catch
+                        {
+                            // not initialized: the next access runs the initializers again and raises the error again
+                            _context = null;
+                            throw;
+                        }
                     }
                 }
 

@@ -193,7 +193,7 @@ namespace FastScript.Runtime.Types
     public T[] GetMembersInternal<T>(string name, BindingFlags bindingAttr) where T : MemberInfo
     {
       var members = new List<T>();
-      for (TypeInfo type = this; type != null; type = type.BaseType)
+      for (TypeInfo type = this; type != null; type = (bindingAttr & BindingFlags.DeclaredOnly) != 0 ? null : type.BaseType)
         type.GetMembersInternal(members, name, bindingAttr);
 
       return members.ToArray();
@@ -293,7 +293,7 @@ namespace FastScript.Runtime.Types
 
     public ConstructorInfo GetConstructor(BindingFlags bindingAttr, TypeInfo[] types)
     {
-      var members = GetMembersInternal<ConstructorInfo>(".ctor", bindingAttr);
+      var members = GetMembersInternal<ConstructorInfo>(".ctor", bindingAttr | BindingFlags.DeclaredOnly);
 
       if (types != null)
         return Utils.MethodBinder.BindToMember(members, null, types, null) as ConstructorInfo;
@@ -314,7 +314,7 @@ namespace FastScript.Runtime.Types
 
     public ConstructorInfo[] GetConstructors(BindingFlags bindingAttr)
     {
-      return GetMembersInternal<ConstructorInfo>(null, bindingAttr);
+      return GetMembersInternal<ConstructorInfo>(null, bindingAttr | BindingFlags.DeclaredOnly);
     }
 
     public PropertyInfo GetProperty(string name)

@@ -51,6 +51,8 @@ namespace FastScript.Runtime.Utils
             if (code == TypeCode.Int32)
             {
                 var val = (int)value;
+                if (val < 0 && fitsIn is TypeCode.Byte or TypeCode.UInt16 or TypeCode.UInt32 or TypeCode.UInt64)
+                    return false;
                 if (val >= -128 && val <= 127)
                     code = TypeCode.SByte;
                 else if (val >= 0 && val <= 255)

@@ -315,7 +315,9 @@ namespace FastScript.Runtime.Utils
 
         private static bool IsIntegral(TypeCode t) => t >= TypeCode.Char && t <= TypeCode.UInt64;
 
-        private static bool IsSigned(TypeCode t) => t == TypeCode.SByte || t == TypeCode.Int16 || t == TypeCode.Int32 || t == TypeCode.Int64;
+        internal static bool IsSigned(TypeCode t) => t == TypeCode.SByte || t == TypeCode.Int16 || t == TypeCode.Int32 || t == TypeCode.Int64;
+
+        internal static bool IsUnsigned(TypeCode t) => t == TypeCode.Byte || t == TypeCode.UInt16 || t == TypeCode.UInt32 || t == TypeCode.UInt64;
 
         private static bool IsFloat(TypeCode t) => t == TypeCode.Single || t == TypeCode.Double;
 

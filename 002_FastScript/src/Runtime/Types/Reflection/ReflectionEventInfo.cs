@@ -42,21 +42,28 @@ namespace FastScript.Runtime.Types
 
         public override void AddHandler(object target, ScriptDelegate d)
         {
-            var wrapper = GetWrapper(target);
-            if (wrapper.Count == 0)
+            lock (_lock)
             {
-                this.Event.AddEventHandler(target, wrapper.NativeDelegate);
+                var wrapper = GetWrapper(target);
+                if (wrapper.Count == 0)
+                {
+                    this.Event.AddEventHandler(target, wrapper.NativeDelegate);
+                }
+                wrapper.Add(d);
             }
-            wrapper.Add(d);
         }
 
         public override void RemoveHandler(object target, ScriptDelegate d)
         {
-            var wrapper = GetWrapper(target);
-            wrapper.Remove(d);
-            if (wrapper.Count == 0)
+            lock (_lock)
             {
-                this.Event.RemoveEventHandler(target, wrapper.NativeDelegate);
+                var wrapper = GetWrapper(target);
+                wrapper.Remove(d);
+                if (wrapper.Count == 0)
+                {
+                    this.Event.RemoveEventHandler(target, wrapper.NativeDelegate);
+                    _wrappers.Remove(target ?? this);
+                }
             }
         }
 

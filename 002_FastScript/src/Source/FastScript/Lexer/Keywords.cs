@@ -67,7 +67,7 @@ namespace FastScript.Lexer
     public Keyword Find(CharSpan name, bool caseSensitive)
     {
       if (!caseSensitive)
-        name = name.ToString().ToLower();
+        name = name.ToString().ToLowerInvariant();
 
       var list = _keywords[name[0]];
       for (int i = 0; i < list.Count; i++)

@@ -86,7 +86,7 @@ namespace FastScript.Runtime.Types
                 return true;
             }
 
-            return IsStatic == matchStatic;
+            return IsStatic ? matchStatic : matchInstance;
         }
 
         internal override bool Match(SearchFlags flags)

@@ -36,7 +36,7 @@ namespace FastScript.Parser.Grammar
         p = token.Position;
       }
 
-      AddToken(Text, w, p - Text.Length, outNode);
+      AddToken(Text, w, p - Text.Length + 1, outNode);
 
       return true;
     }
