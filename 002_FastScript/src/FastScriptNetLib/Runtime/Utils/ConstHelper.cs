@@ -51,7 +51,7 @@ namespace FastScript.Runtime.Utils
             if (code == TypeCode.Int32)
             {
                 var val = (int)value;
-                if (val < 0 && fitsIn is TypeCode.Byte or TypeCode.UInt16 or TypeCode.UInt32 or TypeCode.UInt64)
+                if (val < 0 && OpHelper.IsUnsigned(fitsIn))
                     return false;
                 if (val >= -128 && val <= 127)
                     code = TypeCode.SByte;
