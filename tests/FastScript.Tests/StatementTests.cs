@@ -62,6 +62,12 @@ static void Fails()
     public void UsingDisposesInheritedOverriddenAndExplicitDispose()
     {
       var output = ScriptRunner.Run(@"using System;
+using System.IO;
+var path = Path.GetTempFileName();
+File.WriteAllText(path, ""a\nb"");
+foreach (var line in File.ReadLines(path)) { Console.Write(line); break; }
+using (var f = new FileStream(path, FileMode.Open, FileAccess.ReadWrite, FileShare.None)) { }
+File.Delete(path);
 try
 {
     using (var d = new Derived())
@@ -73,7 +79,7 @@ class Base : IDisposable { public virtual void Dispose() { Console.Write(""B"");
 class Derived : Base { }
 class Over : Base { public override void Dispose() { Console.Write(""O""); } }
 class Expl : Base, IDisposable { void IDisposable.Dispose() { Console.Write(""E""); } }");
-      Assert.Equal("EOB", output);
+      Assert.Equal("aEOB", output);
     }
   }
 }
