@@ -1,728 +1,896 @@
 using System;
 using System.Collections.Generic;
-using System.Linq;
-using FastScript.Interpreter;
+using FastScript.Ast;
 using FastScript.Runtime;
 using FastScript.Runtime.Expressions;
 using FastScript.Runtime.Operations;
+using FastScript.Runtime.Statements;
 using FastScript.Runtime.Types;
+using FastScript.Interpreter;
 using FastScript.Runtime.Utils;
-using Ast = FastScript.Ast;
-using Expr = FastScript.Runtime.Expression;
-using ExprStmt = FastScript.Runtime.Statements.ExpressionStatement;
 
-namespace FastScript.CSharp;
-public partial class CSharpInterpreter : InterpreterBase
+namespace FastScript.CSharp
 {
-    private Cache _cache;
-    private ScriptMethodInfo _topLevelClassMainMethod;
-
-    private bool Check(ArrayAccessExpression e)
+    public partial class CSharpInterpreter : InterpreterBase
     {
-        int argLength = e.Arguments?.Length ?? 0;
-        for (int i = 0; i < argLength; i++)
+        private bool Check(AssignmentOperationBase o)
         {
-            if (!TypeHelper.TryImplicitCast(e, e.Arguments[i], e.ToType(typeof(int)), out e.Arguments[i]))
+            if (!CheckBinaryOperationBase(o))
             {
-                e.Arguments[i].Error("cs63", e.Arguments[i].Type.GetName(), "int");
                 return false;
             }
-        }
-
-        return true;
-    }
-
-    private bool Check(ArrayCreationExpression e)
-    {
-        int argLength = e.Arguments?.Length ?? 0;
-        int valLength = e.Initializers?.Length ?? 0;
-
-        if (argLength > 1 && valLength > 0)
-        {
-            e.Error("cs99");
-            return false;
-        }
-
-        if (argLength > 0)
-        {
-            for (int i = 0; i < argLength; i++)
+            Expression implicitCast;
+            if (!TypeHelper.TryImplicitCast(o, o.Right, o.Left.Type, out implicitCast))
             {
-                if (!TypeHelper.TryImplicitCast(e, e.Arguments[i], e.ToType(typeof(int)), out e.Arguments[i]))
+                o.Error("cs63", new object[]
                 {
-                    e.Arguments[i].Error("cs63", e.Arguments[i].Type.GetName(), "int");
-                    return false;
-                }
-            }
-        }
-
-        if (argLength == 1 && valLength > 0)
-        {
-            Expression lengthExpr = e.Arguments[0];
-            if (!lengthExpr.IsConstant)
-            {
-                lengthExpr.Error("cs62");
+                    o.Right.Type.GetName(),
+                    o.Left.Type.GetName()
+                });
                 return false;
             }
-
-            int length = (int)Convert.ChangeType(lengthExpr.GetValue(null), TypeCode.Int32);
-            if (length != valLength)
+            o.Right = TypeHelper.DefensiveCopyIfNeeded(implicitCast);
+            return true;
+        }
+        private bool Check(BinaryOperation o)
+        {
+            if (!CheckBinaryOperationBase(o))
             {
-                e.Error("cs100");
                 return false;
             }
-        }
-
-        if (valLength > 0)
-        {
-            TypeInfo elementType = e.Type.GetElementType();
-            for (int j = 0; j < valLength; j++)
+            if (!o.Init(false))
             {
-                if (!TypeHelper.TryImplicitCast(e, e.Initializers[j], elementType, out e.Initializers[j]))
-                {
-                    e.Initializers[j].Error("cs63", e.Initializers[j].Type.GetName(), elementType.GetName());
-                    return false;
-                }
+                o.Error("cs103", Array.Empty<object>());
+                return false;
             }
+            return true;
         }
-
-        return true;
-    }
-
-    private bool Check(Expr e)
-    {
-        if (e is ArrayCreationExpression ace)
+        private bool Check(BinaryOperationBase o)
         {
-            return Check(ace);
-        }
-
-        if (e is ArrayAccessExpression aae)
-        {
-            return Check(aae);
-        }
-
-        if (e is ParameterizedMemberAccessExpression pmae)
-        {
-            return Check(pmae);
-        }
-
-        if (e is UnaryOperationBase uoe)
-        {
-            return Check(uoe);
-        }
-
-        if (e is BinaryOperationBase boe)
-        {
-            return Check(boe);
-        }
-
-        return true;
-    }
-
-    private bool CheckEventAccess(Expr e)
-    {
-        if (e is EventAccessExpression eae)
-        {
-            eae.Error("cs146", eae.Event.Name);
-            return false;
-        }
-        return true;
-    }
-
-    #region ParamArray
-
-    private Expr MakeParamArray(ParameterizedMemberAccessExpression e, Expr[] arguments, TypeInfo paramType)
-    {
-        int argLength = arguments.Length;
-        TypeInfo elementType = paramType.GetElementType();
-
-        if (argLength == 1 && arguments[0].IsConstant && arguments[0].GetValue(null) == null)
-        {
-            return arguments[0];
-        }
-
-        ParamArrayExpression expr = new(e, paramType)
-        {
-            Expressions = new Expr[argLength]
-        };
-
-        for (int i = 0; i < argLength; i++)
-        {
-            TypeHelper.TryImplicitCast(e, arguments[i], elementType, out expr.Expressions[i]);
-        }
-
-        return expr;
-    }
-
-    private bool Check(ParameterizedMemberAccessExpression e)
-    {
-        int paramCount = e.Parameters?.Length ?? 0;
-        int argCount = e.Arguments?.Length ?? 0;
-        bool hasParamArray = paramCount > 0 && e.Parameters[paramCount - 1].IsParamArray;
-
-        if (argCount > paramCount && !hasParamArray)
-        {
-            e.Error("cs101");
-            return false;
-        }
-
-        Expr[] arguments = new Expr[paramCount];
-        var result = true;
-        for (int i = 0; i < paramCount; i++)
-        {
-            var paramInfo = e.Parameters[i];
-            Expr arg = null;
-
-            if (paramInfo.IsParamArray)
+            AssignmentOperationBase assignmentOperationBase = o as AssignmentOperationBase;
+            bool result;
+            if (assignmentOperationBase != null)
             {
-                if (i < argCount && e.Arguments[i].Type.IsArray)
-                {
-                    arg = e.Arguments[i];
-                }
-                else
-                {
-                    Expr[] tempArgs = new Expr[Math.Max(argCount - i, 0)];
-                    for (int j = 0; j < tempArgs.Length; j++)
-                    {
-                        tempArgs[j] = e.Arguments[i + j];
-                    }
-                    arg = MakeParamArray(e, tempArgs, paramInfo.Type);
-                }
-            }
-            else if (i < argCount)
-            {
-                arg = e.Arguments[i];
-            }
-            else if (paramInfo.HasDefaultValue)
-            {
-                arg = new LiteralExpression(e, paramInfo.Type, paramInfo.DefaultValue);
+                result = this.Check(assignmentOperationBase);
             }
             else
             {
-                e.Error("cs102");
+                CompoundAssignmentOperation compoundAssignmentOperation = o as CompoundAssignmentOperation;
+                if (compoundAssignmentOperation != null)
+                {
+                    result = this.Check(compoundAssignmentOperation);
+                }
+                else
+                {
+                    NullCoalescingOperation nullCoalescingOperation = o as NullCoalescingOperation;
+                    if (nullCoalescingOperation != null)
+                    {
+                        result = this.Check(nullCoalescingOperation);
+                    }
+                    else
+                    {
+                        TernaryOperation ternaryOperation = o as TernaryOperation;
+                        if (ternaryOperation != null)
+                        {
+                            result = this.Check(ternaryOperation);
+                        }
+                        else
+                        {
+                            BinaryOperation binaryOperation = o as BinaryOperation;
+                            if (binaryOperation != null)
+                            {
+                                result = this.Check(binaryOperation);
+                            }
+                            else
+                            {
+                                result = this.CheckBinaryOperationBase(o);
+                            }
+                        }
+                    }
+                }
+            }
+            return result;
+        }
+        private bool CheckBinaryOperationBase(BinaryOperationBase o)
+        {
+            if (o.Left == null || o.Right == null)
+            {
                 return false;
             }
-
-            if (arg is ArgumentExpression argExpr)
+            if (!this.CheckEventAccess(o.Left))
             {
-                if (paramInfo.Modifier > ParameterModifier.In && argExpr.Modifier != paramInfo.Modifier)
+                return false;
+            }
+            if (!this.CheckEventAccess(o.Right))
+            {
+                return false;
+            }
+            if (!this.Check(o.Left))
+            {
+                return false;
+            }
+            if (!this.Check(o.Right))
+            {
+                return false;
+            }
+            return true;
+        }
+        private bool Check(CompoundAssignmentOperation o)
+        {
+            EventAccessExpression eventAccessExpression = o.Left as EventAccessExpression;
+            bool result;
+            if (eventAccessExpression != null)
+            {
+                if (o.Op != BinaryOp.Addition && o.Op != BinaryOp.Subtract)
                 {
-                    arg.Error("cs124", i + 1, paramInfo.Modifier.ToString().ToLower());
+                    o.Error("cs103", Array.Empty<object>());
                     result = false;
                 }
-                else if (paramInfo.Modifier <= ParameterModifier.In && argExpr.Modifier > ParameterModifier.In)
+                else
                 {
-                    arg.Error("cs125", i + 1, argExpr.Modifier.ToString().ToLower());
-                    result = false;
-                }
-
-                if (argExpr.Expression is VarVariable varVar && varVar.Type == TypeInfo.Unknown)
-                {
-                    varVar.SetType(paramInfo.Type);
-                }
-
-                if ((argExpr.Modifier == ParameterModifier.Ref || argExpr.Modifier == ParameterModifier.Out))
-                {
-                    if (argExpr.IsReadonly(e))
+                    DelegateInfo delegateInfo = o.Right.Type as DelegateInfo;
+                    if (delegateInfo == null)
                     {
-                        arg.Error("cs131");
+                        o.Error("cs105", Array.Empty<object>());
                         result = false;
                     }
-                }
-
-                if (!CheckEventAccess(argExpr.Expression))
-                {
-                    result = false;
-                }
-            }
-
-            if (!TypeHelper.TryImplicitCast(e, arg, paramInfo.Type, out arg))
-            {
-                e.Error("cs63", arg.Type.GetName(), paramInfo.Type.GetName());
-                result = false;
-            }
-
-            if (paramInfo.Modifier != ParameterModifier.Ref && paramInfo.Modifier != ParameterModifier.Out)
-                arg = TypeHelper.DefensiveCopyIfNeeded(arg);
-
-            arguments[i] = arg;
-        }
-        e.Arguments = arguments;
-
-        return result;
-    }
-
-    #endregion
-
-    #region ExistingMembers check methods
-
-    private bool Check(Runtime.Types.MemberInfo m)
-    {
-        if (m is ScriptConstFieldInfo constField)
-        {
-            return Check(constField);
-        }
-
-        if (m is ScriptConstructorInfo ctor)
-        {
-            return Check(ctor);
-        }
-
-        if (m is ScriptFieldBase fieldBase)
-        {
-            return Check(fieldBase);
-        }
-
-        if (m is ScriptPropertyInfo prop)
-        {
-            return Check(prop);
-        }
-
-        if (m is ScriptMethodInfo meth)
-        {
-            return Check(meth);
-        }
-
-        if (m is ScriptTypeInfo type)
-        {
-            return Check(type);
-        }
-
-        return true;
-    }
-
-    private bool CheckExistingMembers(Ast.NodeInfo root, RuntimeObject parent, string name)
-    {
-        if (FindItem(parent, name, SearchFlags.ExistingName) != null)
-        {
-            Error(root, "cs53");
-            return false;
-        }
-        return true;
-    }
-
-    private bool CheckExistingMembersNotOfType<T>(Ast.NodeInfo root, RuntimeObject parent, string name, SearchFlags flags = SearchFlags.ExistingName)
-    {
-        if (FindItems(parent, name, flags).Where(x => x is not T).Any())
-        {
-            Error(root, "cs53");
-            return false;
-        }
-        return true;
-    }
-
-    private bool CheckExistingMembersWithSameNameAndParameters<T>(Ast.NodeInfo root, RuntimeObject parent, string name, List<Parameter> parameters, SearchFlags flags = SearchFlags.ExistingName) where T : ParameterizedMember
-    {
-        if (FindItems(parent, name, flags).OfType<T>().Where(x => ParametersMatch(x.Parameters, parameters)).Any())
-        {
-            Error(root, "cs54");
-            return false;
-        }
-        return true;
-    }
-
-    private bool CheckExistingCtorWithSameNameAndParameters(Ast.NodeInfo root, RuntimeObject parent, List<Parameter> parameters, bool isStatic, SearchFlags flags = SearchFlags.ExistingName)
-    {
-        if (FindItems(parent, ".ctor", flags).OfType<ScriptConstructorInfo>()
-                                            .Where(x => ParametersMatch(x.Parameters, parameters)
-                                                        && x.IsStatic == isStatic).Any())
-        {
-            Error(root, "cs54");
-            return false;
-        }
-        return true;
-    }
-
-    private bool CheckName(Ast.NodeInfo root, TypeInfo parent, string name)
-    {
-        if (parent != null && parent.Name == name)
-        {
-            Error(root, "cs55");
-            return false;
-        }
-        if (name.Contains("."))
-        {
-            string iName = name.Split('.')[0];
-            foreach (TypeInfo iType in parent.GetAllInterfaces())
-            {
-                if (iType.Name == iName)
-                {
-                    return true;
-                }
-            }
-            Error(root, "cs56", iName);
-            return false;
-        }
-        return true;
-    }
-
-    private bool CheckAbstractMemberParentIsAbstract(Ast.NodeInfo root, TypeInfo parent, Modifiers modifiers)
-    {
-        if ((modifiers & Modifiers.Abstract) != 0 && parent != null && !parent.IsAbstract)
-        {
-            Error(root, "cs57", root.Text);
-            return false;
-        }
-        return true;
-    }
-
-    private bool CheckMethodBody(Ast.NodeInfo root, Runtime.Types.MethodBase method, Statement body)
-    {
-        if (method.IsAbstract && body != null)
-        {
-            Error(root, "cs58");
-            return false;
-        }
-        if (!method.IsAbstract && body == null)
-        {
-            Error(root, "cs59");
-            return false;
-        }
-        return true;
-    }
-
-    private bool CheckAbstractPropertyIsAuto(Ast.NodeInfo root, ScriptPropertyInfo property)
-    {
-        if (property.IsAbstract && !property.IsAutoProperty)
-        {
-            Error(root, "cs60");
-            return false;
-        }
-        return true;
-    }
-
-    private bool CheckAbstractEventIsAuto(Ast.NodeInfo root, ScriptEventInfo @event)
-    {
-        if (@event.IsAbstract && !@event.IsAutoEvent)
-        {
-            Error(root, "cs61");
-            return false;
-        }
-        return true;
-    }
-
-    private bool CheckStaticClassHasStaticMembers(Ast.NodeInfo root, TypeInfo type, Modifiers modifiers)
-    {
-        if (type != null && type.IsStatic && (modifiers & Modifiers.Static) == 0)
-        {
-            Error(root, "cs123", root.Text);
-            return false;
-        }
-        return true;
-    }
-
-    private bool CheckExistingMemberIsNotTypeOrPartialType(Ast.NodeInfo root, INamedItem item, bool isStruct, bool isInterface, bool isPartial)
-    {
-        if (item == null)
-            return true;
-        if (item is not TypeInfo type || type.IsValueType != isStruct || type.IsInterface != isInterface)
-        {
-            Error(root, "cs53");
-            return false;
-        }
-        if (isPartial && type.Modifiers.HasFlag(Modifiers.Partial))
-        {
-            return true;
-        }
-        if (isPartial || type.Modifiers.HasFlag(Modifiers.Partial))
-        {
-            Error(root, "cs143", type.Name);
-            return true;
-        }
-        if (type is not ScriptTypeInfo)
-        {
-            (type.Parent as INameScope)?.Items.Remove(type);
-            return true;
-        }
-
-        Error(root, "cs53");
-        return false;
-    }
-
-    private void CheckAndSetPartialTypeModifiers(Ast.NodeInfo root, ScriptTypeInfo type, Modifiers modifiers2)
-    {
-        Modifiers modifiers1 = type.Modifiers;
-        Modifiers scopeModifiers1 = modifiers1 & Modifiers.MaskClassScope;
-        Modifiers scopeModifiers2 = modifiers2 & Modifiers.MaskClassScope;
-
-        if (scopeModifiers1 != Modifiers.None && scopeModifiers2 != Modifiers.None && scopeModifiers1 != scopeModifiers2)
-        {
-            Error(root, "cs145", type.Name);
-            return;
-        }
-
-        modifiers1 &= ~Modifiers.MaskClassScope;
-        modifiers1 |= scopeModifiers1 | scopeModifiers2;
-
-        if ((modifiers2 & Modifiers.Static) != 0)
-        {
-            modifiers1 |= Modifiers.Static;
-        }
-        if ((modifiers2 & Modifiers.Abstract) != 0)
-        {
-            modifiers1 |= Modifiers.Abstract;
-        }
-
-        type.SetModifiers(modifiers1);
-    }
-
-    private bool SetAndCheckBaseClass(Ast.NodeInfo root, ScriptTypeInfo type, TypeInfo baseType, TypeInfo[] interfaces)
-    {
-        if (type.Modifiers.HasFlag(Modifiers.Partial))
-        {
-            if (type.BaseType is not ScriptBaseClass && baseType != null && type.BaseType != baseType)
-            {
-                Error(root, "cs144", type.Name);
-                return false;
-            }
-            baseType ??= type.BaseType;
-            if (interfaces != null)
-            {
-                List<TypeInfo> interfaceList = new List<TypeInfo>(type.GetInterfaces());
-                foreach (var iface in interfaces)
-                {
-                    if (!interfaceList.Contains(iface))
+                    else
                     {
-                        interfaceList.Add(iface);
+                        DelegateInfo eventHandlerType = eventAccessExpression.Event.EventHandlerType;
+                        if (!eventHandlerType.IsAssignableFrom(delegateInfo))
+                        {
+                            o.Error("cs63", new object[]
+                            {
+                                delegateInfo.GetName(),
+                                eventHandlerType.GetName()
+                            });
+                            result = false;
+                        }
+                        else
+                        {
+                            result = true;
+                        }
                     }
                 }
-                interfaces = interfaceList.ToArray();
             }
-        }
-
-        try
-        {
-            type.SetBaseType(baseType, interfaces);
-            return true;
-        }
-        catch (StackOverflowException)
-        {
-            Error(root, "cs64");
-            return false;
-        }
-    }
-
-    private bool CheckParameters(List<Parameter> parameters)
-    {
-        var pflag = false;
-        foreach (var param in parameters)
-        {
-            if (param.HasDefaultValue)
+            else
             {
-                pflag = true;
-                continue;
+                o.Result = o.Left;
+                bool flag = this.Check((BinaryOperation)o);
+                if (flag && o.Type != o.Left.Type)
+                {
+                    o.CreateImplicitCast();
+                }
+                result = flag;
             }
-            else if(!param.IsParamArray && pflag)
+            return result;
+        }
+        private bool Check(ExplicitCastOperation o)
+        {
+            if (!CheckUnaryOperationBase(o))
             {
-                param.Error("cs134");
                 return false;
             }
-        }
-        return true;
-    }
-
-    private bool CheckTypeIsNotAbstract(Ast.NodeInfo root, TypeInfo type)
-    {
-        if (type.IsAbstract || type.IsInterface)
-        {
-            Error(root, "cs135");
-            return false;
-        }
-        return true;
-    }
-    #endregion
-
-    #region Member checks
-
-    private bool Check(ScriptConstFieldInfo t)
-    {
-        if (t.Initializer == null)
-        {
-            t.Error("cs116");
-            return false;
-        }
-        if (!t.Initializer.IsConstant)
-        {
-            t.Initializer.Error("cs62");
-            return false;
-        }
-        return CheckFieldBase(t);
-    }
-
-    private bool Check(ScriptConstructorInfo t)
-    {
-        if (t.IsStatic)
-        {
+            if (!o.Init())
+            {
+                o.Error("cs104", new object[]
+                {
+                    o.Operand.Type.GetName(),
+                    o.CastType.GetName()
+                });
+                return false;
+            }
             return true;
         }
-        var parentType = t.Parent as ScriptTypeInfo;
-        var parentBaseType = parentType.BaseType as ScriptTypeInfo;
-        if (!parentBaseType.HasParameterlessConstructor() && t.Initializer == null)
+        private bool Check(ImplicitCastOperation o)
         {
-            t.Error("cs150", parentBaseType.GetName(), 0);
-            return false;
-        }
-
-        if (t.Initializer != null)
-        {
-            List<ConstructorInfo> ctorList = new();
-            ctorList.Add(t);
-            ConstructorCallExpression current = t.Initializer;
-            while (current != null)
+            if (!CheckUnaryOperationBase(o))
             {
-                ScriptConstructorInfo ctor = current.Constructor as ScriptConstructorInfo;
-                if (ctor?.DeclaringType != parentType)
+                return false;
+            }
+            if (!TypeHelper.IsImplicitlyAssignableFrom(o.CastType, o.Operand))
+            {
+                o.Error("cs63", new object[]
                 {
-                    break;
+                    o.Operand.Type.GetName(),
+                    o.CastType.GetName()
+                });
+                return false;
+            }
+            return true;
+        }
+        private bool Check(IsOperation o)
+        {
+            if (!CheckUnaryOperationBase(o))
+            {
+                return false;
+            }
+            if (o.IsType == null)
+            {
+                return false;
+            }
+            if (!o.Operand.Type.IsAssignableFrom(o.IsType))
+            {
+                o.IsType.IsAssignableFrom(o.Operand.Type);
+            }
+            return true;
+        }
+        private bool Check(NullCoalescingOperation o)
+        {
+            if (!CheckBinaryOperationBase(o))
+            {
+                return false;
+            }
+            if (!o.Init())
+            {
+                o.Error("cs103", Array.Empty<object>());
+                return false;
+            }
+            return true;
+        }
+        private bool Check(TernaryOperation o)
+        {
+            if (!CheckBinaryOperationBase(o))
+            {
+                return false;
+            }
+            if (o.Condition == null)
+            {
+                return false;
+            }
+            Expression implicitCast;
+            if (!TypeHelper.TryImplicitCast(o, o.Condition, o.ToType(typeof(bool)), out implicitCast))
+            {
+                o.Error("cs106", Array.Empty<object>());
+                return false;
+            }
+            o.Condition = implicitCast;
+            if (!o.Init())
+            {
+                o.Error("cs151", new object[]
+                {
+                    o.Left.Type.GetName(),
+                    o.Right.Type.GetName()
+                });
+                return false;
+            }
+            return true;
+        }
+        private bool Check(UnaryModifyOperation o)
+        {
+            if (!this.Check((UnaryOperation)o))
+            {
+                return false;
+            }
+            if (o.Operand.IsReadonly(o))
+            {
+                o.Operand.Error("cs115", Array.Empty<object>());
+                return false;
+            }
+            return true;
+        }
+        private bool Check(UnaryOperation o)
+        {
+            if (!CheckUnaryOperationBase(o))
+            {
+                return false;
+            }
+            if (!o.Init())
+            {
+                o.Error("cs103", Array.Empty<object>());
+                return false;
+            }
+            return true;
+        }
+        private bool Check(UnaryOperationBase o)
+        {
+            AsOperation asOperation = o as AsOperation;
+            bool result;
+            if (asOperation != null)
+            {
+                result = this.Check(asOperation);
+            }
+            else
+            {
+                ExplicitCastOperation explicitCastOperation = o as ExplicitCastOperation;
+                if (explicitCastOperation != null)
+                {
+                    result = this.Check(explicitCastOperation);
                 }
-                else if (ctorList.Contains(ctor))
+                else
                 {
-                    t.Initializer.Error("cs64");
+                    ImplicitCastOperation implicitCastOperation = o as ImplicitCastOperation;
+                    if (implicitCastOperation != null)
+                    {
+                        result = this.Check(implicitCastOperation);
+                    }
+                    else
+                    {
+                        IsOperation isOperation = o as IsOperation;
+                        if (isOperation != null)
+                        {
+                            result = this.Check(isOperation);
+                        }
+                        else
+                        {
+                            UnaryModifyOperation unaryModifyOperation = o as UnaryModifyOperation;
+                            if (unaryModifyOperation != null)
+                            {
+                                result = this.Check(unaryModifyOperation);
+                            }
+                            else
+                            {
+                                UnaryOperation unaryOperation = o as UnaryOperation;
+                                if (unaryOperation != null)
+                                {
+                                    result = this.Check(unaryOperation);
+                                }
+                                else
+                                {
+                                    result = this.CheckUnaryOperationBase(o);
+                                }
+                            }
+                        }
+                    }
+                }
+            }
+            return result;
+        }
+        private bool CheckUnaryOperationBase(UnaryOperationBase o)
+        {
+            if (o.Operand == null)
+            {
+                return false;
+            }
+            if (!this.CheckEventAccess(o.Operand))
+            {
+                return false;
+            }
+            return this.Check(o.Operand);
+        }
+        private bool Check(BreakStatement s)
+        {
+            if (s.FindParentOfType<LoopStatement>() == null && s.FindParentOfType<SwitchStatement>() == null)
+            {
+                s.Error("cs107", Array.Empty<object>());
+                return false;
+            }
+            return true;
+        }
+        private bool Check(CaseStatement s)
+        {
+            SwitchStatement switchStatement = s.Parent as SwitchStatement;
+            if (s.Expression != null)
+            {
+                if (!s.Expression.IsConstant)
+                {
+                    s.Expression.Error("cs62", Array.Empty<object>());
                     return false;
                 }
-                ctorList.Add(ctor);
-                current = ctor.Initializer;
+                if (!TypeHelper.IsImplicitlyAssignableFrom(switchStatement.Expression.Type, s.Expression))
+                {
+                    s.Expression.Error("cs63", new object[]
+                    {
+                        s.Expression.Type.GetName(),
+                        switchStatement.Expression.Type.GetName()
+                    });
+                    return false;
+                }
+                s.InitValue();
+                foreach (CaseStatement caseStatement in switchStatement.CaseStatements)
+                {
+                    if (caseStatement != s && caseStatement.Match(s.Value))
+                    {
+                        s.Expression.Error("cs133", Array.Empty<object>());
+                        return false;
+                    }
+                }
             }
+            return true;
         }
-        return true;
-    }
-
-    private bool Check(ScriptFieldBase t)
-    {
-        if (t is ScriptConstFieldInfo constField)
+        private bool Check(CatchStatement s)
         {
-            return Check(constField);
-        }
-
-        return CheckFieldBase(t);
-    }
-
-    private bool CheckFieldBase(ScriptFieldBase t)
-    {
-        if (t.Initializer != null)
-        {
-            if (!TypeHelper.TryImplicitCast(t, t.Initializer, t.Type, out Expr expr))
+            if (s.Exception == null)
             {
-                t.Initializer.Error("cs63", t.Initializer.Type.GetName(), t.Type.GetName());
                 return false;
             }
-            t.Initializer = expr;
-        }
-        return true;
-    }
-
-    private bool Check(ScriptMethodInfo t)
-    {
-        if (t.IsAbstract)
-        {
+            Type underlyingSystemType = s.Exception.Type.UnderlyingSystemType;
+            if (!typeof(Exception).IsAssignableFrom(underlyingSystemType))
+            {
+                s.Error("cs63", new object[]
+                {
+                    underlyingSystemType.FullName,
+                    "System.Exception"
+                });
+                return false;
+            }
             return true;
         }
-        return !CodeAnalysis.AnalyseMethod(t);
-    }
-
-    private bool Check(ScriptPropertyInfo property)
-    {
-        if (property.IsAutoProperty)
+        private bool Check(ContinueStatement s)
         {
+            if (s.FindParentOfType<LoopStatement>() == null)
+            {
+                s.Error("cs107", Array.Empty<object>());
+                return false;
+            }
             return true;
         }
-        if (property.GetMethod is ScriptMethodInfo getter && getter.Body == null)
+        private bool Check(DeclarationStatement s)
         {
-            property.GetMethod.Error("cs59");
-            return false;
-        }
-        if (property.SetMethod is ScriptMethodInfo setter && setter.Body == null)
-        {
-            property.SetMethod.Error("cs59");
-            return false;
-        }
-
-        if (property.GetMethod != null && !Check((Runtime.Types.MemberInfo)property.GetMethod))
-        {
-            return false;
-        }
-        if (property.SetMethod != null && !Check((Runtime.Types.MemberInfo)property.SetMethod))
-        {
-            return false;
-        }
-        return true;
-    }
-
-    #endregion
-
-    #region Type check
-
-    private bool Check(ScriptTypeInfo t)
-    {
-        if (t.IsInterface)
-        {
+            if (s.Variable == null)
+            {
+                return false;
+            }
+            if (!this.CheckEventAccess(s.Expression))
+            {
+                return false;
+            }
+            VarVariable varVariable = s.Variable as VarVariable;
+            if (varVariable != null)
+            {
+                if (s.Expression == null)
+                {
+                    s.Variable.Error("cs108", Array.Empty<object>());
+                    return false;
+                }
+                if (s.Expression.Type == TypeInfo.Null)
+                {
+                    s.Expression.Error("cs109", Array.Empty<object>());
+                    return false;
+                }
+                varVariable.SetType(s.Expression.Type);
+            }
+            else if (s.Expression != null)
+            {
+                Expression implicitCast;
+                if (!TypeHelper.TryImplicitCast(s, s.Expression, s.Variable.Type, out implicitCast))
+                {
+                    s.Error("cs63", new object[]
+                    {
+                        s.Expression.Type.GetName(),
+                        s.Variable.Type.GetName()
+                    });
+                    return false;
+                }
+                s.Expression = implicitCast;
+            }
+            s.Expression = TypeHelper.DefensiveCopyIfNeeded(s.Expression);
             return true;
         }
-
-        t.BuildMemberTables();
-        bool result = true;
-        foreach (var overrideError in t.VMT.GetOverrideErrors())
+        private bool Check(DoWhileStatement s)
         {
-            result = false;
-            var member = overrideError.OverrideMember as Runtime.Types.MemberInfo;
-            if (overrideError.Result == SignatureResult.ReturnTypesNotMatch)
+            if (s.Expression == null)
             {
-                member.Error("cs121", member.Name);
-                continue;
+                return false;
             }
-            if (overrideError.Result == SignatureResult.AccessModifiersNotMatch)
+            Expression implicitCast;
+            if (!TypeHelper.TryImplicitCast(s, s.Expression, s.ToType(typeof(bool)), out implicitCast))
             {
-                member.Error("cs137", member.Name);
-                continue;
+                s.Expression.Error("cs106", Array.Empty<object>());
+                return false;
             }
-            if (overrideError.Result == SignatureResult.AccessorsNotMatch)
+            s.Expression = implicitCast;
+            return true;
+        }
+        private bool Check(ExpressionStatement s)
+        {
+            Expression expression = s.Expression;
+            bool result;
+            if (expression == null)
             {
-                member.Error("cs138", member.Name);
-                continue;
+                result = true;
             }
-            if (overrideError.Result == SignatureResult.NotMatch)
+            else if (expression is BadExpression)
             {
-                member.Error("cs139", member.Name);
-                continue;
+                result = true;
+            }
+            else if (expression is AssignmentOperationBase || expression is CompoundAssignmentOperation)
+            {
+                result = true;
+            }
+            else if (expression is DelegateCallExpression)
+            {
+                result = true;
+            }
+            else if (expression is MethodCallExpression)
+            {
+                result = true;
+            }
+            else if (expression is UnaryModifyOperation)
+            {
+                result = true;
+            }
+            else if (expression is ConstructorCallExpression)
+            {
+                result = true;
+            }
+            else if (expression is ArrayCreationExpression)
+            {
+                result = true;
+            }
+            else
+            {
+                s.Error("cs132", Array.Empty<object>());
+                result = false;
+            }
+            return result;
+        }
+        private bool Check(ForEachStatement s)
+        {
+            if (s.Variable == null)
+            {
+                return false;
+            }
+            if (s.Expression == null)
+            {
+                return false;
+            }
+            if (!TypeHelper.IsImplicitlyAssignableFrom(s.ToType(typeof(System.Collections.IEnumerable)), s.Expression))
+            {
+                s.Expression.Error("cs63", new object[]
+                {
+                    s.Expression.Type.GetName(),
+                    "System.Collections.IEnumerable"
+                });
+                return false;
+            }
+            TypeInfo iEnumerableElementType = TypeHelper.GetIEnumerableElementType(s.Expression.Type);
+            VarVariable varVariable = s.Variable as VarVariable;
+            if (varVariable != null)
+            {
+                varVariable.SetType(iEnumerableElementType);
+            }
+            else
+            {
+                if (!iEnumerableElementType.IsSystemObject && !TypeHelper.IsImplicitlyAssignableFrom(s.Variable.Type, iEnumerableElementType))
+                {
+                    s.Variable.Error("cs63", new object[]
+                    {
+                        iEnumerableElementType.GetName(),
+                        s.Variable.Type.GetName()
+                    });
+                    return false;
+                }
+                if (iEnumerableElementType != s.Variable.Type)
+                {
+                    s.InitImplicitCastOp(iEnumerableElementType, s.Variable.Type);
+                }
+            }
+            return true;
+        }
+        private bool Check(ForStatement s)
+        {
+            if (s.Expression == null)
+            {
+                return true;
+            }
+            Expression implicitCast;
+            if (!TypeHelper.TryImplicitCast(s, s.Expression, s.ToType(typeof(bool)), out implicitCast))
+            {
+                s.Expression.Error("cs106", Array.Empty<object>());
+                return false;
+            }
+            s.Expression = implicitCast;
+            return true;
+        }
+        private bool Check(IfStatement s)
+        {
+            if (s.Expression == null)
+            {
+                return false;
+            }
+            Expression implicitCast;
+            if (!TypeHelper.TryImplicitCast(s, s.Expression, s.ToType(typeof(bool)), out implicitCast))
+            {
+                s.Expression.Error("cs106", Array.Empty<object>());
+                return false;
+            }
+            s.Expression = implicitCast;
+            return true;
+        }
+        private bool Check(ReturnStatement s)
+        {
+            MethodBase methodBase = s.FindParentOfType<MethodBase>();
+            if (methodBase.IsVoid)
+            {
+                if (s.Expression != null)
+                {
+                    s.Expression.Error("cs110", Array.Empty<object>());
+                    return false;
+                }
+            }
+            else
+            {
+                if (s.Expression == null)
+                {
+                    s.Error("cs111", Array.Empty<object>());
+                    return false;
+                }
+                Expression implicitCast;
+                if (!TypeHelper.TryImplicitCast(s, s.Expression, methodBase.ReturnType, out implicitCast))
+                {
+                    s.Expression.Error("cs63", new object[]
+                    {
+                        s.Expression.Type.GetName(),
+                        methodBase.ReturnType.GetName()
+                    });
+                    return false;
+                }
+                s.Expression = TypeHelper.DefensiveCopyIfNeeded(implicitCast);
+            }
+            return true;
+        }
+        private bool Check(Statement s)
+        {
+            BreakStatement breakStatement = s as BreakStatement;
+            bool result;
+            if (breakStatement != null)
+            {
+                result = this.Check(breakStatement);
+            }
+            else
+            {
+                CaseStatement caseStatement = s as CaseStatement;
+                if (caseStatement != null)
+                {
+                    result = this.Check(caseStatement);
+                }
+                else
+                {
+                    CatchStatement catchStatement = s as CatchStatement;
+                    if (catchStatement != null)
+                    {
+                        result = this.Check(catchStatement);
+                    }
+                    else
+                    {
+                        ContinueStatement continueStatement = s as ContinueStatement;
+                        if (continueStatement != null)
+                        {
+                            result = this.Check(continueStatement);
+                        }
+                        else
+                        {
+                            DeclarationStatement declarationStatement = s as DeclarationStatement;
+                            if (declarationStatement != null)
+                            {
+                                result = this.Check(declarationStatement);
+                            }
+                            else
+                            {
+                                DoWhileStatement doWhileStatement = s as DoWhileStatement;
+                                if (doWhileStatement != null)
+                                {
+                                    result = this.Check(doWhileStatement);
+                                }
+                                else
+                                {
+                                    ExpressionStatement expressionStatement = s as ExpressionStatement;
+                                    if (expressionStatement != null)
+                                    {
+                                        result = this.Check(expressionStatement);
+                                    }
+                                    else
+                                    {
+                                        ForEachStatement forEachStatement = s as ForEachStatement;
+                                        if (forEachStatement != null)
+                                        {
+                                            result = this.Check(forEachStatement);
+                                        }
+                                        else
+                                        {
+                                            ForStatement forStatement = s as ForStatement;
+                                            if (forStatement != null)
+                                            {
+                                                result = this.Check(forStatement);
+                                            }
+                                            else
+                                            {
+                                                IfStatement ifStatement = s as IfStatement;
+                                                if (ifStatement != null)
+                                                {
+                                                    result = this.Check(ifStatement);
+                                                }
+                                                else
+                                                {
+                                                    ReturnStatement returnStatement = s as ReturnStatement;
+                                                    if (returnStatement != null)
+                                                    {
+                                                        result = this.Check(returnStatement);
+                                                    }
+                                                    else
+                                                    {
+                                                        ThrowStatement throwStatement = s as ThrowStatement;
+                                                        if (throwStatement != null)
+                                                        {
+                                                            result = this.Check(throwStatement);
+                                                        }
+                                                        else
+                                                        {
+                                                            UsingStatement usingStatement = s as UsingStatement;
+                                                            if (usingStatement != null)
+                                                            {
+                                                                result = this.Check(usingStatement);
+                                                            }
+                                                            else
+                                                            {
+                                                                WhileStatement whileStatement = s as WhileStatement;
+                                                                result = (whileStatement == null || this.Check(whileStatement));
+                                                            }
+                                                        }
+                                                    }
+                                                }
+                                            }
+                                        }
+                                    }
+                                }
+                            }
+                        }
+                    }
+                }
+            }
+            return result;
+        }
+        private bool Check(ThrowStatement s)
+        {
+            if (s.Expression == null)
+            {
+                if (s.FindParentOfType<CatchStatement>() == null)
+                {
+                    s.Error("cs112", Array.Empty<object>());
+                    return false;
+                }
+            }
+            else
+            {
+                TypeInfo type = s.ToType(typeof(Exception));
+                if (!TypeHelper.IsImplicitlyAssignableFrom(type, s.Expression))
+                {
+                    s.Expression.Error("cs63", new object[]
+                    {
+                        s.Expression.Type.GetName(),
+                        "System.Exception"
+                    });
+                    return false;
+                }
+            }
+            return true;
+        }
+        private bool Check(UsingStatement s)
+        {
+            if (s.VariableDeclarators == null && s.Expression == null)
+            {
+                return false;
+            }
+            if (s.VariableDeclarators != null)
+            {
+                foreach (Statement statement in s.VariableDeclarators.Statements)
+                {
+                    DeclarationStatement declarationStatement = statement as DeclarationStatement;
+                    if (declarationStatement == null)
+                    {
+                        statement.Error("cs113", Array.Empty<object>());
+                        return false;
+                    }
+                    if (declarationStatement.Expression == null)
+                    {
+                        declarationStatement.Error("cs114", Array.Empty<object>());
+                        return false;
+                    }
+                    TypeInfo type = declarationStatement.Variable.Type;
+                    if (!s.ToType(typeof(IDisposable)).IsAssignableFrom(type))
+                    {
+                        declarationStatement.Error("cs63", new object[]
+                        {
+                            type.GetName(),
+                            "System.IDisposable"
+                        });
+                        return false;
+                    }
+                }
+            }
+            else if (s.Expression != null)
+            {
+                TypeInfo type2 = s.Expression.Type;
+                if (!s.ToType(typeof(IDisposable)).IsAssignableFrom(type2))
+                {
+                    s.Expression.Error("cs63", new object[]
+                    {
+                        type2.GetName(),
+                        "System.IDisposable"
+                    });
+                    return false;
+                }
+            }
+            return true;
+        }
+        private bool Check(WhileStatement s)
+        {
+            if (s.Expression == null)
+            {
+                return false;
+            }
+            Expression implicitCast;
+            if (!TypeHelper.TryImplicitCast(s, s.Expression, s.ToType(typeof(bool)), out implicitCast))
+            {
+                s.Expression.Error("cs106", Array.Empty<object>());
+                return false;
+            }
+            s.Expression = implicitCast;
+            return true;
+        }
+        private void Error(NodeInfo root, string code, params object[] args)
+        {
+            base.Diagnostic.Errors.Add(root.CompilationUnit, root.ErrorPos, root.ErrorWidth, code, args);
+        }
+        private void WalkTree(NodeInfo root, RuntimeObject parent, CSharpInterpreter.Pass pass)
+        {
+            this.ApplyUsings(root, parent, pass);
+            this.ParseTopLevelStatements(root, parent, pass);
+            this.ParseNamespaces(root, parent, pass);
+            if (pass == CSharpInterpreter.Pass.ResolveUsings)
+            {
+                this.ResolveUsings(root, parent, pass);
+            }
+            else if (pass > CSharpInterpreter.Pass.ResolveUsings)
+            {
+                this.ParseTypeDeclaration(root, parent, pass);
             }
         }
-
-        var abstractMembers = t.VMT.GetNotImplementedAbstractMembers();
-        if (!t.IsAbstract && abstractMembers.Any())
+        private void WalkTree(CompilationUnit[] compilationUnits, TypeSystem typeSystem, CSharpInterpreter.Pass pass)
         {
-            result = false;
-            t.Error("cs120", string.Join(", ", abstractMembers.Select(x => x.Name).ToArray()));
+            foreach (CompilationUnit compilationUnit in compilationUnits)
+            {
+                NodeInfo root = new NodeInfo(compilationUnit, compilationUnit.AstRoot, 0);
+                this.WalkTree(root, typeSystem, pass);
+            }
+        }
+        private void FinalizeClasses(TypeSystem typeSystem)
+        {
+            foreach (TypeInfo member in typeSystem.Types)
+            {
+                this.Check(member);
+            }
+        }
+        public override void Parse(CompilationUnit[] units, TypeSystem typeSystem)
+        {
+            _cache = new Cache(units);
+
+            WalkTree(units, typeSystem, Pass.CreateNamespaces);
+            WalkTree(units, typeSystem, Pass.ResolveUsings);
+            WalkTree(units, typeSystem, Pass.CreateTypeDefinitions);
+            WalkTree(units, typeSystem, Pass.CreateConstantDefinitions);
+            WalkTree(units, typeSystem, Pass.CreateConstantInitializers);
+            WalkTree(units, typeSystem, Pass.ResolveConstants);
+            WalkTree(units, typeSystem, Pass.CreateDelegates);
+            WalkTree(units, typeSystem, Pass.CreateMemberDefinitions);
+            WalkTree(units, typeSystem, Pass.CreateMemberInitializers);
+            this.FinalizeClasses(typeSystem);
+        }
+        public CSharpInterpreter(LanguageProviderBase languageProvider) : base(languageProvider)
+        {
         }
 
-        foreach (var member in t.IMT.GetNotImplementedInterfaceMembers())
+        private Expression ParseArgument(NodeInfo root, RuntimeObject parent)
         {
-            result = false;
-            var memberInfo = member as Runtime.Types.MemberInfo;
-            t.Error("cs119", memberInfo.DeclaringType.Name + "." + memberInfo.Name);
+            foreach (NodeInfo nodeInfo in root.GetNodes(null))
+            {
+                Expression expression = null;
+                if (nodeInfo.Name == "embedded_variable_declaration")
+                {
+                    expression = this.ParseEmbeddedVariableDeclaration(nodeInfo, parent);
+                }
+                else if (nodeInfo.Name == "expression")
+                {
+                    expression = this.ParseExpression(nodeInfo, parent);
+                }
+                if (expression != null)
+                {
+                    NodeInfo node = root.GetNode("modifier");
+                    return new ArgumentExpression(expression, this.GetParameterModifier(node.Text));
+                }
+            }
+            return null;
         }
-
-        var parentBaseType = t.BaseType as ScriptTypeInfo;
-        if (!parentBaseType.HasParameterlessConstructor() && !t.HasConstructors())
-        {
-            result = false;
-            t.Error("cs150", parentBaseType.GetName(), 0);
-        }
-
-        return result;
-    }
-
-    #endregion
-
-    private bool Check(AsOperation o)
-    {
-        if (!CheckUnaryOperationBase(o))
-        {
-            return false;
-        }
-        if (!o.Operand.Type.IsAssignableFrom(o.AsType) && !o.AsType.IsAssignableFrom(o.Operand.Type))
-        {
-            o.Error("cs63", o.Operand.Type.GetName(), o.AsType.GetName());
-            return false;
-        }
-        return true;
     }
 }
