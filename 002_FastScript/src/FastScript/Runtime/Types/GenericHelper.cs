@@ -133,14 +133,14 @@ namespace FastScript.Runtime.Types
             return mappedTypes;
         }
 
-        private static void MapParameters(ParameterizedMember mappedType, ParameterizedMember openMember, ParameterizedMember closedMember, TypeMap typeMap)
+        private static void MapParameters(ParameterizedMember mappedMember, ParameterizedMember openMember, ParameterizedMember closedMember, TypeMap typeMap)
         {
             for (var i = 0; i < openMember.Parameters.Count; i++)
             {
                 var parameter = openMember.Parameters[i];
                 var type = parameter.Type;
                 var closedType = closedMember.Parameters[i].Type;
-                mappedType.Parameters.Add(new Parameter(mappedType,
+                mappedMember.Parameters.Add(new Parameter(mappedMember,
                     parameter.Name,
                     MapType(type, closedType, typeMap),
                     parameter.IsParamArray,

@@ -424,9 +424,9 @@ namespace FastScript.Runtime.Types
             if ((constructors.Length == 0 || IsValueType) && args.Length == 0)
             {
                 ScriptTypeInfo baseType = BaseType as ScriptTypeInfo;
-                DataContext result = baseType?.CreateInstance();
+                DataContext baseInstance = baseType?.CreateInstance();
                 DataContext context = InstanceContext.GetDataContext();
-                context.SetParent(result);
+                context.SetParent(baseInstance);
                 return context;
             }
 

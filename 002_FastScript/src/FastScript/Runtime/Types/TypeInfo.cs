@@ -168,7 +168,7 @@ namespace FastScript.Runtime.Types
       var lookForInstances = (bindingAttr & BindingFlags.Instance) != 0;
       var lookForStatics = (bindingAttr & BindingFlags.Static) != 0;
       var wantPublic = (bindingAttr & BindingFlags.Public) != 0;
-      var wantProtected = (bindingAttr & BindingFlags.NonPublic) != 0;
+      var wantNonPublic = (bindingAttr & BindingFlags.NonPublic) != 0;
 
       foreach (var item in Items)
       {
@@ -180,7 +180,7 @@ namespace FastScript.Runtime.Types
 
         var isPublic = t.AccessModifiers == Types.Modifiers.Public || t.AccessModifiers == Types.Modifiers.Internal;
         if (!lookForInstances && !t.IsStatic || !lookForStatics && t.IsStatic
-          || !wantPublic && isPublic || !wantProtected && !isPublic)
+          || !wantPublic && isPublic || !wantNonPublic && !isPublic)
           continue;
 
         if (members.Where(m => m.IsSame(t)).Any())

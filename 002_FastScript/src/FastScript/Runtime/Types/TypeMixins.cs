@@ -46,13 +46,13 @@ namespace FastScript.Runtime.Types
         if (intf.IsGenericType && iface.IsGenericType
           && intf.GetGenericTypeDefinition() == iface.GetGenericTypeDefinition())
         {
-          var types = intf.GetGenericArguments();
-          var sargs = iface.GetGenericArguments();
+          var intfArgs = intf.GetGenericArguments();
+          var ifaceArgs = iface.GetGenericArguments();
 
           var match = true;
-          for (var i = 0; i < types.Length; i++)
+          for (var i = 0; i < intfArgs.Length; i++)
           {
-            if (sargs[i].IsAssignableFrom(types[i]))
+            if (ifaceArgs[i].IsAssignableFrom(intfArgs[i]))
               continue;
 
             match = false;
