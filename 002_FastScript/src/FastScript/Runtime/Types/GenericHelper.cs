@@ -303,12 +303,11 @@ namespace FastScript.Runtime.Types
                 return closedGeneric;
             }
 
-            var wrapped = MakeWrappedType(closedGeneric,
+            return MakeWrappedType(closedGeneric,
                     GetGenericTypeName(genericArguments),
                     openGeneric,
                     closedGeneric,
                     CreateTypeMap(openGeneric.GetGenericArguments(), genericArguments));
-            return wrapped;
         }
 
         public static MethodInfo MakeGenericMethod(ReflectionMethodInfo openGeneric, TypeInfo[] genericArguments)
