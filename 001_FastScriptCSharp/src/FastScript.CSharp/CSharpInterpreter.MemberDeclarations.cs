@@ -17,9 +17,9 @@ namespace FastScript.CSharp
         private void ParseDelegateDefinition(NodeInfo root, RuntimeObject parent)
         {
             var definitionNode = root.GetNode("delegate_definition");
-            var identIdentNode = definitionNode.GetNode("ident");
-            var name = identIdentNode.Text;
-            if (!CheckExistingMembers(identIdentNode, parent, name))
+            var identNode = definitionNode.GetNode("ident");
+            var name = identNode.Text;
+            if (!CheckExistingMembers(identNode, parent, name))
                 return;
             if (!ParseType(definitionNode.GetNode("type"), parent, out var type))
                 return;
@@ -28,7 +28,7 @@ namespace FastScript.CSharp
             if (!ParseParameters(definitionNode, parent, out var parameters))
                 return;
             new ScriptDelegateInfo(parent, name, modifiers, type, parameters.ToArray())
-                .SetPos(identIdentNode);
+                .SetPos(identNode);
         }
 
         private Type ParseEnumUnderlyingType(NodeInfo root, RuntimeObject parent)
@@ -99,7 +99,7 @@ namespace FastScript.CSharp
         private void ParseEnumMembers(NodeInfo root, RuntimeObject parent, Pass pass)
         {
             var definitionNode = root.GetNode("enum_definition");
-            var handle = (parent as EnumInfo).EnumUnderlyingType.TypeCode;
+            var underlyingTypeCode = (parent as EnumInfo).EnumUnderlyingType.TypeCode;
             var currentValue = (object)0;
             foreach (var memberNode in definitionNode.GetNodes("enum_member_declarator"))
             {
@@ -128,7 +128,7 @@ namespace FastScript.CSharp
                         try
                         {
                             currentValue = OpHelper.Op(BinaryOp.Addition,
-                                handle, handle,
+                                underlyingTypeCode, underlyingTypeCode,
                                 member.Init(currentValue),
                                 1);
                         }
