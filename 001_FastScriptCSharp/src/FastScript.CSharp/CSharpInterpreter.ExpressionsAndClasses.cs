@@ -245,8 +245,8 @@ namespace FastScript.CSharp
 				}
 			}
 
-			foreach (var ranks in root.GetNodes("rank_specifier").Reverse())
-				type = type.MakeArrayType(ranks.GetNodes("rank").Count() + 1);
+			foreach (var rankSpecifier in root.GetNodes("rank_specifier").Reverse())
+				type = type.MakeArrayType(rankSpecifier.GetNodes("rank").Count() + 1);
 			type = type.MakeArrayType(rank);
 
 			var expression = new ArrayCreationExpression(parent, type);
