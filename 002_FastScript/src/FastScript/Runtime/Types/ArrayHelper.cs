@@ -28,9 +28,9 @@ namespace FastScript.Runtime.Types
       var systemType = type.UnderlyingSystemType;
       // there is an issue with MakeArrayType(1) and MakeArrayType() -- the first one makes a multi dimensional array, the second an array with 1 dimension
       // so we have to specifically ask for element type
-      Type elementType = (rank == 1 ? systemType.MakeArrayType() : systemType.MakeArrayType(rank));
+      Type arraySystemType = (rank == 1 ? systemType.MakeArrayType() : systemType.MakeArrayType(rank));
 
-      TypeInfo arrayType = type.ToType(elementType);
+      TypeInfo arrayType = type.ToType(arraySystemType);
 
       // TypeInfo[][] has same underlying system type as TypeInfo[,] if the rank = 2, so the above forces two different runtime objects to represent them
       return arrayType.Items.OfType<WrappedArray>().Where(x => x.ElementType == type && x.Rank == rank).FirstOrDefault() ??
