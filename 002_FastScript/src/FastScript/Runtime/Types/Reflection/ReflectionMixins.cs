@@ -12,19 +12,19 @@ namespace FastScript.Runtime.Types
             for (int i = 0; i < parameters.Length; i++)
             {
                 var param = parameters[i];
-                var fsParamType = param.ParameterType;
+                var paramType = param.ParameterType;
                 var paramMod = ParameterModifier.None;
-                if (fsParamType.IsByRef)
+                if (paramType.IsByRef)
                 {
                     paramMod = param.IsIn ? ParameterModifier.In : ParameterModifier.Ref;
-                    fsParamType = fsParamType.GetElementType();
+                    paramType = paramType.GetElementType();
                 }
                 if (param.IsOut)
                 {
                     paramMod = ParameterModifier.Out;
                 }
                 result[i] = new Parameter(obj, param.Name,
-                    obj.ToType(fsParamType), fsParamType.IsArray && param.IsDefined(typeof(ParamArrayAttribute), true),
+                    obj.ToType(paramType), paramType.IsArray && param.IsDefined(typeof(ParamArrayAttribute), true),
                     paramMod,
                     param.HasDefaultValue, param.DefaultValue);
             }
@@ -36,12 +36,12 @@ namespace FastScript.Runtime.Types
             if (parameters == null || parameters.Length == 0) return true;
             foreach (var pi in parameters)
             {
-                var fsParamType = pi.ParameterType;
-                if (fsParamType.IsByRef)
+                var paramType = pi.ParameterType;
+                if (paramType.IsByRef)
                 {
-                    fsParamType = fsParamType.GetElementType();
+                    paramType = paramType.GetElementType();
                 }
-                var type = typeSystem.ToType(fsParamType);
+                var type = typeSystem.ToType(paramType);
                 if (type == TypeInfo.Missing) return false;
             }
             return true;
