@@ -41,8 +41,7 @@ namespace FastScript.Runtime.Types
                 {
                     paramType = paramType.GetElementType();
                 }
-                var type = typeSystem.ToType(paramType);
-                if (type == TypeInfo.Missing) return false;
+                if (typeSystem.ToType(paramType) == TypeInfo.Missing) return false;
             }
             return true;
         }
