@@ -31,12 +31,12 @@ namespace FastScript.Runtime.Types
                 {
                     _wrappers = new Dictionary<object, DelegateWrapper>();
                 }
-                if (!_wrappers.TryGetValue(target ?? this, out var @delegate))
+                if (!_wrappers.TryGetValue(target ?? this, out var wrapper))
                 {
-                    @delegate = new DelegateWrapper(this);
-                    _wrappers.Add(target ?? this, @delegate);
+                    wrapper = new DelegateWrapper(this);
+                    _wrappers.Add(target ?? this, wrapper);
                 }
-                return @delegate;
+                return wrapper;
             }
         }
 
