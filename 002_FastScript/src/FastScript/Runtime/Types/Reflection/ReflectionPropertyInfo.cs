@@ -1,5 +1,4 @@
 using System.Reflection;
-using ScriptMethodInfo = FastScript.Runtime.Types.MethodInfo;
 
 namespace FastScript.Runtime.Types
 {
