@@ -118,24 +118,24 @@ namespace FastScript.Parser.Grammar
       Error = item.GetPropOrNull("err");
       Recover = item.GetPropOrNull("recover") != null || this is TextNode;
 
-      var s1 = item.GetProp("runif");
-      RunIf = s1.ParseTokenKind();
+      var runIfText = item.GetProp("runif");
+      RunIf = runIfText.ParseTokenKind();
 
-      if (s1 != "" && RunIf == TokenKind.None)
+      if (runIfText != "" && RunIf == TokenKind.None)
       {
-        RunIfKeyword = s1.ParseKeywordKind();
+        RunIfKeyword = runIfText.ParseKeywordKind();
         if (RunIfKeyword == KeywordKind.None)
-          RunIfChar = s1;
+          RunIfChar = runIfText;
       }
 
-      var s2 = item.GetProp("skipif");
-      SkipIf = s2.ParseTokenKind();
+      var skipIfText = item.GetProp("skipif");
+      SkipIf = skipIfText.ParseTokenKind();
 
-      if (s2 != "" && SkipIf == TokenKind.None)
+      if (skipIfText != "" && SkipIf == TokenKind.None)
       {
-        SkipIfKeyword = s2.ParseKeywordKind();
+        SkipIfKeyword = skipIfText.ParseKeywordKind();
         if (SkipIfKeyword == KeywordKind.None)
-          SkipIfChar = s2;
+          SkipIfChar = skipIfText;
       }
     }
 
