@@ -17,26 +17,26 @@ namespace FastScript.Parser.Grammar
 
     public override bool Do(AstNode outNode)
     {
-      int t = Lexer.Position;
-      int p = -1;
-      int w = 0;
+      int lexerPosition = Lexer.Position;
+      int charPos = -1;
+      int width = 0;
 
       for (int i = 0; i < Text.Length; i++)
       {
         var token = Lexer.EatToken();
-        w += token.Width;
+        width += token.Width;
 
         if (token.Kind != TokenKind.Char || Text[i] != token.Char ||
-            (p != -1 && token.Position != p + 1))
+            (charPos != -1 && token.Position != charPos + 1))
         {
-          Lexer.Position = t;
+          Lexer.Position = lexerPosition;
           return false;
         }
 
-        p = token.Position;
+        charPos = token.Position;
       }
 
-      AddToken(Text, w, p - Text.Length + 1, outNode);
+      AddToken(Text, width, charPos - Text.Length + 1, outNode);
 
       return true;
     }
