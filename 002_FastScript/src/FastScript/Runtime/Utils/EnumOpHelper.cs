@@ -24,12 +24,12 @@ namespace FastScript.Runtime.Utils
 		{
 			// it could be enum + number, number + enum or enum - number
 			// or comparison or &,|,^ expressions on two enums
-			TypeInfo t1 = left.Type;
-			TypeInfo t2 = right.Type;
-			bool et1 = t1 is EnumInfo;
-			bool et2 = t2 is EnumInfo;
-			bool oneIsEnum = et1 || et2;
-			bool bothAreEnums = et1 && et2;
+			TypeInfo leftType = left.Type;
+			TypeInfo rightType = right.Type;
+			bool leftIsEnum = leftType is EnumInfo;
+			bool rightIsEnum = rightType is EnumInfo;
+			bool oneIsEnum = leftIsEnum || rightIsEnum;
+			bool bothAreEnums = leftIsEnum && rightIsEnum;
 
 			bool FitsIn(TypeInfo enumType, Expression other)
 			{
@@ -44,23 +44,23 @@ namespace FastScript.Runtime.Utils
 
 			if (!oneIsEnum)
 				return null;
-			if (bothAreEnums && t1 != t2)
+			if (bothAreEnums && leftType != rightType)
 				return null;
 			if (op == BinaryOp.Addition || op == BinaryOp.Subtract)
 			{
 				if (bothAreEnums)
 					return null; // it's not allowed
-				if (et1)
+				if (leftIsEnum)
 				{
-					if (!FitsIn(t1, right))
+					if (!FitsIn(leftType, right))
 						return null;
-					return t1;
+					return leftType;
 				}
-				if (et2)
+				if (rightIsEnum)
 				{
-					if (!FitsIn(t2, left))
+					if (!FitsIn(rightType, left))
 						return null;
-					return t2;
+					return rightType;
 				}
 			}
 			if ((op == BinaryOp.BitwiseAnd || op == BinaryOp.BitOr || op == BinaryOp.BitXor))
@@ -68,7 +68,7 @@ namespace FastScript.Runtime.Utils
 				// this expression is defined only for two enums
 				if(!bothAreEnums)
 					return null;
-				return t1;
+				return leftType;
 			}
 			if (op.IsComparison())
 			{
