@@ -53,13 +53,13 @@ namespace FastScript.Runtime.Utils
                 var val = (int)value;
                 if (val < 0 && OpHelper.IsUnsigned(fitsIn))
                     return false;
-                if (val >= -128 && val <= 127)
+                if (val >= sbyte.MinValue && val <= sbyte.MaxValue)
                     code = TypeCode.SByte;
-                else if (val >= 0 && val <= 255)
+                else if (val >= 0 && val <= byte.MaxValue)
                     code = TypeCode.Byte;
-                else if (val >= -32768 && val <= 32767)
+                else if (val >= short.MinValue && val <= short.MaxValue)
                     code = TypeCode.Int16;
-                else if (val >= 0 && val <= 65535)
+                else if (val >= 0 && val <= ushort.MaxValue)
                     code = TypeCode.UInt16;
             }
             return (int)code <= (int)fitsIn;
