@@ -40,7 +40,7 @@ namespace FastScript.CSharp
             }
             if (!o.Init(false))
             {
-                o.Error("cs103", Array.Empty<object>());
+                o.Error("cs103");
                 return false;
             }
             return true;
@@ -123,7 +123,7 @@ namespace FastScript.CSharp
             {
                 if (o.Op != BinaryOp.Addition && o.Op != BinaryOp.Subtract)
                 {
-                    o.Error("cs103", Array.Empty<object>());
+                    o.Error("cs103");
                     result = false;
                 }
                 else
@@ -131,7 +131,7 @@ namespace FastScript.CSharp
                     DelegateInfo delegateInfo = o.Right.Type as DelegateInfo;
                     if (delegateInfo == null)
                     {
-                        o.Error("cs105", Array.Empty<object>());
+                        o.Error("cs105");
                         result = false;
                     }
                     else
@@ -223,7 +223,7 @@ namespace FastScript.CSharp
             }
             if (!o.Init())
             {
-                o.Error("cs103", Array.Empty<object>());
+                o.Error("cs103");
                 return false;
             }
             return true;
@@ -241,7 +241,7 @@ namespace FastScript.CSharp
             Expression implicitCast;
             if (!TypeHelper.TryImplicitCast(o, o.Condition, o.ToType(typeof(bool)), out implicitCast))
             {
-                o.Error("cs106", Array.Empty<object>());
+                o.Error("cs106");
                 return false;
             }
             o.Condition = implicitCast;
@@ -264,7 +264,7 @@ namespace FastScript.CSharp
             }
             if (o.Operand.IsReadonly(o))
             {
-                o.Operand.Error("cs115", Array.Empty<object>());
+                o.Operand.Error("cs115");
                 return false;
             }
             return true;
@@ -277,7 +277,7 @@ namespace FastScript.CSharp
             }
             if (!o.Init())
             {
-                o.Error("cs103", Array.Empty<object>());
+                o.Error("cs103");
                 return false;
             }
             return true;
@@ -352,7 +352,7 @@ namespace FastScript.CSharp
         {
             if (s.FindParentOfType<LoopStatement>() == null && s.FindParentOfType<SwitchStatement>() == null)
             {
-                s.Error("cs107", Array.Empty<object>());
+                s.Error("cs107");
                 return false;
             }
             return true;
@@ -364,7 +364,7 @@ namespace FastScript.CSharp
             {
                 if (!s.Expression.IsConstant)
                 {
-                    s.Expression.Error("cs62", Array.Empty<object>());
+                    s.Expression.Error("cs62");
                     return false;
                 }
                 if (!TypeHelper.IsImplicitlyAssignableFrom(switchStatement.Expression.Type, s.Expression))
@@ -381,7 +381,7 @@ namespace FastScript.CSharp
                 {
                     if (caseStatement != s && caseStatement.Match(s.Value))
                     {
-                        s.Expression.Error("cs133", Array.Empty<object>());
+                        s.Expression.Error("cs133");
                         return false;
                     }
                 }
@@ -410,7 +410,7 @@ namespace FastScript.CSharp
         {
             if (s.FindParentOfType<LoopStatement>() == null)
             {
-                s.Error("cs107", Array.Empty<object>());
+                s.Error("cs107");
                 return false;
             }
             return true;
@@ -430,12 +430,12 @@ namespace FastScript.CSharp
             {
                 if (s.Expression == null)
                 {
-                    s.Variable.Error("cs108", Array.Empty<object>());
+                    s.Variable.Error("cs108");
                     return false;
                 }
                 if (s.Expression.Type == TypeInfo.Null)
                 {
-                    s.Expression.Error("cs109", Array.Empty<object>());
+                    s.Expression.Error("cs109");
                     return false;
                 }
                 varVariable.SetType(s.Expression.Type);
@@ -466,7 +466,7 @@ namespace FastScript.CSharp
             Expression implicitCast;
             if (!TypeHelper.TryImplicitCast(s, s.Expression, s.ToType(typeof(bool)), out implicitCast))
             {
-                s.Expression.Error("cs106", Array.Empty<object>());
+                s.Expression.Error("cs106");
                 return false;
             }
             s.Expression = implicitCast;
@@ -510,7 +510,7 @@ namespace FastScript.CSharp
             }
             else
             {
-                s.Error("cs132", Array.Empty<object>());
+                s.Error("cs132");
                 result = false;
             }
             return result;
@@ -567,7 +567,7 @@ namespace FastScript.CSharp
             Expression implicitCast;
             if (!TypeHelper.TryImplicitCast(s, s.Expression, s.ToType(typeof(bool)), out implicitCast))
             {
-                s.Expression.Error("cs106", Array.Empty<object>());
+                s.Expression.Error("cs106");
                 return false;
             }
             s.Expression = implicitCast;
@@ -582,7 +582,7 @@ namespace FastScript.CSharp
             Expression implicitCast;
             if (!TypeHelper.TryImplicitCast(s, s.Expression, s.ToType(typeof(bool)), out implicitCast))
             {
-                s.Expression.Error("cs106", Array.Empty<object>());
+                s.Expression.Error("cs106");
                 return false;
             }
             s.Expression = implicitCast;
@@ -595,7 +595,7 @@ namespace FastScript.CSharp
             {
                 if (s.Expression != null)
                 {
-                    s.Expression.Error("cs110", Array.Empty<object>());
+                    s.Expression.Error("cs110");
                     return false;
                 }
             }
@@ -603,7 +603,7 @@ namespace FastScript.CSharp
             {
                 if (s.Expression == null)
                 {
-                    s.Error("cs111", Array.Empty<object>());
+                    s.Error("cs111");
                     return false;
                 }
                 Expression implicitCast;
@@ -737,7 +737,7 @@ namespace FastScript.CSharp
             {
                 if (s.FindParentOfType<CatchStatement>() == null)
                 {
-                    s.Error("cs112", Array.Empty<object>());
+                    s.Error("cs112");
                     return false;
                 }
             }
@@ -769,12 +769,12 @@ namespace FastScript.CSharp
                     DeclarationStatement declarationStatement = statement as DeclarationStatement;
                     if (declarationStatement == null)
                     {
-                        statement.Error("cs113", Array.Empty<object>());
+                        statement.Error("cs113");
                         return false;
                     }
                     if (declarationStatement.Expression == null)
                     {
-                        declarationStatement.Error("cs114", Array.Empty<object>());
+                        declarationStatement.Error("cs114");
                         return false;
                     }
                     TypeInfo type = declarationStatement.Variable.Type;
@@ -813,7 +813,7 @@ namespace FastScript.CSharp
             Expression implicitCast;
             if (!TypeHelper.TryImplicitCast(s, s.Expression, s.ToType(typeof(bool)), out implicitCast))
             {
-                s.Expression.Error("cs106", Array.Empty<object>());
+                s.Expression.Error("cs106");
                 return false;
             }
             s.Expression = implicitCast;
