@@ -438,31 +438,31 @@ public partial class CSharpInterpreter : InterpreterBase
         return false;
     }
 
-    private void CheckAndSetPartialTypeModifiers(Ast.NodeInfo root, ScriptTypeInfo type, Modifiers modifiers2)
+    private void CheckAndSetPartialTypeModifiers(Ast.NodeInfo root, ScriptTypeInfo type, Modifiers modifiers)
     {
-        Modifiers modifiers1 = type.Modifiers;
-        Modifiers scopeModifiers1 = modifiers1 & Modifiers.MaskClassScope;
-        Modifiers scopeModifiers2 = modifiers2 & Modifiers.MaskClassScope;
+        Modifiers typeModifiers = type.Modifiers;
+        Modifiers typeScope = typeModifiers & Modifiers.MaskClassScope;
+        Modifiers scope = modifiers & Modifiers.MaskClassScope;
 
-        if (scopeModifiers1 != Modifiers.None && scopeModifiers2 != Modifiers.None && scopeModifiers1 != scopeModifiers2)
+        if (typeScope != Modifiers.None && scope != Modifiers.None && typeScope != scope)
         {
             Error(root, "cs145", type.Name);
             return;
         }
 
-        modifiers1 &= ~Modifiers.MaskClassScope;
-        modifiers1 |= scopeModifiers1 | scopeModifiers2;
+        typeModifiers &= ~Modifiers.MaskClassScope;
+        typeModifiers |= typeScope | scope;
 
-        if ((modifiers2 & Modifiers.Static) != 0)
+        if ((modifiers & Modifiers.Static) != 0)
         {
-            modifiers1 |= Modifiers.Static;
+            typeModifiers |= Modifiers.Static;
         }
-        if ((modifiers2 & Modifiers.Abstract) != 0)
+        if ((modifiers & Modifiers.Abstract) != 0)
         {
-            modifiers1 |= Modifiers.Abstract;
+            typeModifiers |= Modifiers.Abstract;
         }
 
-        type.SetModifiers(modifiers1);
+        type.SetModifiers(typeModifiers);
     }
 
     private bool SetAndCheckBaseClass(Ast.NodeInfo root, ScriptTypeInfo type, TypeInfo baseType, TypeInfo[] interfaces)
