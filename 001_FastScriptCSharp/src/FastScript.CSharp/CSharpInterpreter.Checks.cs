@@ -503,15 +503,15 @@ public partial class CSharpInterpreter : InterpreterBase
 
     private bool CheckParameters(List<Parameter> parameters)
     {
-        var pflag = false;
+        var seenDefaultValue = false;
         foreach (var param in parameters)
         {
             if (param.HasDefaultValue)
             {
-                pflag = true;
+                seenDefaultValue = true;
                 continue;
             }
-            else if(!param.IsParamArray && pflag)
+            else if(!param.IsParamArray && seenDefaultValue)
             {
                 param.Error("cs134");
                 return false;
