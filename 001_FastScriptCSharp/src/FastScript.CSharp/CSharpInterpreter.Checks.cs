@@ -533,40 +533,40 @@ public partial class CSharpInterpreter : InterpreterBase
 
     #region Member checks
 
-    private bool Check(ScriptConstFieldInfo t)
+    private bool Check(ScriptConstFieldInfo field)
     {
-        if (t.Initializer == null)
+        if (field.Initializer == null)
         {
-            t.Error("cs116");
+            field.Error("cs116");
             return false;
         }
-        if (!t.Initializer.IsConstant)
+        if (!field.Initializer.IsConstant)
         {
-            t.Initializer.Error("cs62");
+            field.Initializer.Error("cs62");
             return false;
         }
-        return CheckFieldBase(t);
+        return CheckFieldBase(field);
     }
 
-    private bool Check(ScriptConstructorInfo t)
+    private bool Check(ScriptConstructorInfo constructor)
     {
-        if (t.IsStatic)
+        if (constructor.IsStatic)
         {
             return true;
         }
-        var parentType = t.Parent as ScriptTypeInfo;
+        var parentType = constructor.Parent as ScriptTypeInfo;
         var parentBaseType = parentType.BaseType as ScriptTypeInfo;
-        if (!parentBaseType.HasParameterlessConstructor() && t.Initializer == null)
+        if (!parentBaseType.HasParameterlessConstructor() && constructor.Initializer == null)
         {
-            t.Error("cs150", parentBaseType.GetName(), 0);
+            constructor.Error("cs150", parentBaseType.GetName(), 0);
             return false;
         }
 
-        if (t.Initializer != null)
+        if (constructor.Initializer != null)
         {
             List<ConstructorInfo> ctorList = new();
-            ctorList.Add(t);
-            ConstructorCallExpression current = t.Initializer;
+            ctorList.Add(constructor);
+            ConstructorCallExpression current = constructor.Initializer;
             while (current != null)
             {
                 ScriptConstructorInfo ctor = current.Constructor as ScriptConstructorInfo;
@@ -576,7 +576,7 @@ public partial class CSharpInterpreter : InterpreterBase
                 }
                 else if (ctorList.Contains(ctor))
                 {
-                    t.Initializer.Error("cs64");
+                    constructor.Initializer.Error("cs64");
                     return false;
                 }
                 ctorList.Add(ctor);
@@ -586,37 +586,37 @@ public partial class CSharpInterpreter : InterpreterBase
         return true;
     }
 
-    private bool Check(ScriptFieldBase t)
+    private bool Check(ScriptFieldBase field)
     {
-        if (t is ScriptConstFieldInfo constField)
+        if (field is ScriptConstFieldInfo constField)
         {
             return Check(constField);
         }
 
-        return CheckFieldBase(t);
+        return CheckFieldBase(field);
     }
 
-    private bool CheckFieldBase(ScriptFieldBase t)
+    private bool CheckFieldBase(ScriptFieldBase field)
     {
-        if (t.Initializer != null)
+        if (field.Initializer != null)
         {
-            if (!TypeHelper.TryImplicitCast(t, t.Initializer, t.Type, out Expr expr))
+            if (!TypeHelper.TryImplicitCast(field, field.Initializer, field.Type, out Expr expr))
             {
-                t.Initializer.Error("cs63", t.Initializer.Type.GetName(), t.Type.GetName());
+                field.Initializer.Error("cs63", field.Initializer.Type.GetName(), field.Type.GetName());
                 return false;
             }
-            t.Initializer = expr;
+            field.Initializer = expr;
         }
         return true;
     }
 
-    private bool Check(ScriptMethodInfo t)
+    private bool Check(ScriptMethodInfo method)
     {
-        if (t.IsAbstract)
+        if (method.IsAbstract)
         {
             return true;
         }
-        return !CodeAnalysis.AnalyseMethod(t);
+        return !CodeAnalysis.AnalyseMethod(method);
     }
 
     private bool Check(ScriptPropertyInfo property)
