@@ -700,11 +700,11 @@ public partial class CSharpInterpreter : InterpreterBase
             t.Error("cs119", memberInfo.DeclaringType.Name + "." + memberInfo.Name);
         }
 
-        var parentBaseType = t.BaseType as ScriptTypeInfo;
-        if (!parentBaseType.HasParameterlessConstructor() && !t.HasConstructors())
+        var baseType = t.BaseType as ScriptTypeInfo;
+        if (!baseType.HasParameterlessConstructor() && !t.HasConstructors())
         {
             result = false;
-            t.Error("cs150", parentBaseType.GetName(), 0);
+            t.Error("cs150", baseType.GetName(), 0);
         }
 
         return result;
