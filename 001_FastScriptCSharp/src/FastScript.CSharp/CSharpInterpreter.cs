@@ -791,12 +791,12 @@ namespace FastScript.CSharp
             }
             else if (s.Expression != null)
             {
-                TypeInfo type2 = s.Expression.Type;
-                if (!s.ToType(typeof(IDisposable)).IsAssignableFrom(type2))
+                TypeInfo type = s.Expression.Type;
+                if (!s.ToType(typeof(IDisposable)).IsAssignableFrom(type))
                 {
                     s.Expression.Error("cs63", new object[]
                     {
-                        type2.GetName(),
+                        type.GetName(),
                         "System.IDisposable"
                     });
                     return false;
