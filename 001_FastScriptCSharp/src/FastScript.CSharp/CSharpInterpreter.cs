@@ -743,8 +743,7 @@ namespace FastScript.CSharp
             }
             else
             {
-                TypeInfo type = s.ToType(typeof(Exception));
-                if (!TypeHelper.IsImplicitlyAssignableFrom(type, s.Expression))
+                if (!TypeHelper.IsImplicitlyAssignableFrom(s.ToType(typeof(Exception)), s.Expression))
                 {
                     s.Expression.Error("cs63", new object[]
                     {
@@ -886,8 +885,7 @@ namespace FastScript.CSharp
                 }
                 if (expression != null)
                 {
-                    NodeInfo node = root.GetNode("modifier");
-                    return new ArgumentExpression(expression, this.GetParameterModifier(node.Text));
+                    return new ArgumentExpression(expression, this.GetParameterModifier(root.GetNode("modifier").Text));
                 }
             }
             return null;
