@@ -15,7 +15,7 @@ namespace FastScript.CSharp
   /// </summary>
   public partial class CSharpInterpreter : InterpreterBase
   {
-    bool ParsePropertyGetterSetter1(Ast.NodeInfo root, ScriptPropertyInfo property)
+    bool CreatePropertyGetterSetter(Ast.NodeInfo root, ScriptPropertyInfo property)
     {
       int getterCount = 0, setterCount = 0;
       bool hasBody1 = false, hasBody2 = false;
@@ -79,7 +79,7 @@ namespace FastScript.CSharp
       return true;
     }
 
-    void ParsePropertyGetterSetter2(Ast.NodeInfo root, ScriptPropertyInfo property)
+    void ParsePropertyGetterSetterBodies(Ast.NodeInfo root, ScriptPropertyInfo property)
     {
       foreach (var node in root.GetNodes())
       {
@@ -90,13 +90,13 @@ namespace FastScript.CSharp
       }
     }
 
-    bool ParsePropertyAccessor1(Ast.NodeInfo root, ScriptPropertyInfo property)
+    bool CreatePropertyAccessors(Ast.NodeInfo root, ScriptPropertyInfo property)
     {
       foreach (var node in root.GetNodes())
       {
         if (node.Name == "property_get_set")
         {
-          if (!ParsePropertyGetterSetter1(node, property))
+          if (!CreatePropertyGetterSetter(node, property))
             return false;
         }
         else if (node.Name == "lambda_expression")
@@ -107,13 +107,13 @@ namespace FastScript.CSharp
       return true;
     }
 
-    void ParsePropertyAccessor2(Ast.NodeInfo root, ScriptPropertyInfo property)
+    void ParsePropertyBodiesAndInitializer(Ast.NodeInfo root, ScriptPropertyInfo property)
     {
       foreach (var node in root.GetNodes())
       {
         if (node.Name == "property_get_set")
         {
-          ParsePropertyGetterSetter2(node, property);
+          ParsePropertyGetterSetterBodies(node, property);
         }
         else if (node.Name == "lambda_expression")
         {
@@ -161,7 +161,7 @@ namespace FastScript.CSharp
 
         var property = new ScriptPropertyInfo(parent, name, propType, modifiers);
         property.SetPos(identNode);
-        if (!ParsePropertyAccessor1(prop, property))
+        if (!CreatePropertyAccessors(prop, property))
           return;
 
         if (!CheckAbstractPropertyIsAuto(identNode, property))
@@ -174,7 +174,7 @@ namespace FastScript.CSharp
         if (!_cache.GetProperty(root, out var property))
           return;
 
-        ParsePropertyAccessor2(prop, property);
+        ParsePropertyBodiesAndInitializer(prop, property);
 
         Check(property);
       }
@@ -214,7 +214,7 @@ namespace FastScript.CSharp
         var property = new ScriptPropertyInfo(parent, name, propType, modifiers);
         property.AssignParameters(parameters);
         property.SetPos(identNode);
-        if (!ParsePropertyAccessor1(prop, property))
+        if (!CreatePropertyAccessors(prop, property))
           return;
 
         if (!CheckAbstractPropertyIsAuto(identNode, property))
@@ -227,7 +227,7 @@ namespace FastScript.CSharp
         if (!_cache.GetProperty(root, out var property))
           return;
 
-        ParsePropertyAccessor2(prop, property);
+        ParsePropertyBodiesAndInitializer(prop, property);
 
         Check(property);
       }
