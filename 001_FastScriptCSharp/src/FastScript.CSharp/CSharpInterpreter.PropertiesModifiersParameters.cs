@@ -17,8 +17,8 @@ namespace FastScript.CSharp
   {
     bool CreatePropertyGetterSetter(Ast.NodeInfo root, ScriptPropertyInfo property)
     {
-      int getterCount = 0, setterCount = 0;
-      bool hasBody1 = false, hasBody2 = false;
+      int accessorCount = 0, accessorsWithAccessModifier = 0;
+      bool getterHasBody = false, setterHasBody = false;
       foreach (var node in root.GetNodes())
       {
         if (node.Name == "property_getter")
@@ -29,10 +29,10 @@ namespace FastScript.CSharp
             return false;
           }
 
-          if (!ParseGetterSetterModifiers(node, property, out var getterModifiers, ref getterCount, ref setterCount))
+          if (!ParseGetterSetterModifiers(node, property, out var getterModifiers, ref accessorCount, ref accessorsWithAccessModifier))
             return false;
 
-          hasBody1 = !node.GetNode("method_body").IsNull;
+          getterHasBody = !node.GetNode("method_body").IsNull;
           property.CreateGetter(getterModifiers);
           property.GetMethod.SetPos(node);
         }
@@ -44,32 +44,32 @@ namespace FastScript.CSharp
             return false;
           }
 
-          if (!ParseGetterSetterModifiers(node, property, out var setterModifiers, ref getterCount, ref setterCount))
+          if (!ParseGetterSetterModifiers(node, property, out var setterModifiers, ref accessorCount, ref accessorsWithAccessModifier))
             return false;
 
-          hasBody2 = !node.GetNode("method_body").IsNull;
+          setterHasBody = !node.GetNode("method_body").IsNull;
           property.CreateSetter(setterModifiers, "value");
           property.SetMethod.SetPos(node);
         }
       }
 
-      if (setterCount == 2)
+      if (accessorsWithAccessModifier == 2)
       {
         Error(root, "cs79");
         return false;
       }
-      if (setterCount == 1 && getterCount != 2)
+      if (accessorsWithAccessModifier == 1 && accessorCount != 2)
       {
         Error(root, "cs80");
         return false;
       }
-      if (getterCount == 0)
+      if (accessorCount == 0)
       {
         Error(root, "cs81");
         return false;
       }
 
-      if (!hasBody1 && !hasBody2)
+      if (!getterHasBody && !setterHasBody)
       {
         if (!property.IsIndexProperty || property.IsAbstract)
           property.SetAutoProperty();
