@@ -591,8 +591,8 @@ namespace FastScript.CSharp
             {
                ParseNamePart(child, parent, out var ident, out var typeArguments);
                
-               var ident2 = ident + (typeArguments.Length > 0 ? "`" + typeArguments.Length : "");
-               resultObject = FindItem(resultObject, ident2, searchFlags) as RuntimeObject;
+               var nameWithArity = ident + (typeArguments.Length > 0 ? "`" + typeArguments.Length : "");
+               resultObject = FindItem(resultObject, nameWithArity, searchFlags) as RuntimeObject;
 
                if (resultObject == null)
                {
