@@ -106,8 +106,8 @@ public partial class CSharpInterpreter : InterpreterBase
             {
                 if (parent.Left == null || parent.Right == null)
                     return false;
-                var et = GetPriority(op);
-                while (parent != null && GetPriority(parent.Op) <= et)
+                var priority = GetPriority(op);
+                while (parent != null && GetPriority(parent.Op) <= priority)
                     parent = parent.ParentExpression as BinaryOperation;
                 if (parent != null)
                 {
