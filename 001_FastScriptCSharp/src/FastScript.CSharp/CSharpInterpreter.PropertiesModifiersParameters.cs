@@ -358,13 +358,13 @@ namespace FastScript.CSharp
         return false;
       }
 
-      var iheritance = parsed & (Modifiers.Abstract | Modifiers.Virtual | Modifiers.Override);
-      if (iheritance == (Modifiers.Abstract | Modifiers.Virtual | Modifiers.Override) || iheritance == (Modifiers.Virtual | Modifiers.Override))
+      var inheritance = parsed & (Modifiers.Abstract | Modifiers.Virtual | Modifiers.Override);
+      if (inheritance == (Modifiers.Abstract | Modifiers.Virtual | Modifiers.Override) || inheritance == (Modifiers.Virtual | Modifiers.Override))
       {
         Error(root, "cs90");
         return false;
       }
-      if (iheritance == (Modifiers.Abstract | Modifiers.Virtual))
+      if (inheritance == (Modifiers.Abstract | Modifiers.Virtual))
       {
         Error(root, "cs91");
         return false;
