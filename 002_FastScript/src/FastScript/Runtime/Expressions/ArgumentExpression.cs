@@ -34,7 +34,6 @@ namespace FastScript.Runtime.Expressions
         public override void SetValue(DataContext context, object value)
         {
             Expression.SetValue(context, value);
-            return;
         }
 
         public ArgumentExpression(Expression expression, ParameterModifier modifier) : 

@@ -25,7 +25,7 @@ namespace FastScript.Runtime.Expressions
 
             if (Constructor == null)
             {
-                return (Type as ScriptTypeInfo).CreateInstance(Array.Empty<object>());
+                return (Type as ScriptTypeInfo).CreateInstance();
             }
 
             return Constructor.Invoke(context, Arguments);
