@@ -19,8 +19,7 @@ namespace FastScript.Runtime.Expressions
                 return type;
             }
 
-            var mnt = NullableHelper.MakeNullableType(type);
-            return mnt ?? type;
+            return NullableHelper.MakeNullableType(type) ?? type;
         }
         
         public NullConditionalExpression(RuntimeObject parent, bool hasNullConditionalOperator) : base(parent)
