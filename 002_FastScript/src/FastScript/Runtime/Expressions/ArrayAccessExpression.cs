@@ -22,9 +22,9 @@ namespace FastScript.Runtime.Expressions
         private int[] MakeIndexArray(DataContext context)
         {
             
-            var args = Arguments?.Length ?? 0;            
-            var indices = new int[args];
-            for (var i = 0; i < args; i++)
+            var argumentCount = Arguments?.Length ?? 0;            
+            var indices = new int[argumentCount];
+            for (var i = 0; i < argumentCount; i++)
             {
                 indices[i] = (int)Convert.ChangeType(Arguments[i].GetValue(context), typeof(int));
             }

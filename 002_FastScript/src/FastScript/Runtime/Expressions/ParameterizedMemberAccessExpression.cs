@@ -49,9 +49,9 @@ namespace FastScript.Runtime.Expressions
             for (var i = 0; i < Arguments.Length; i++)
             {
                 var arg = Arguments[i];
-                if (arg is ArgumentExpression der)
+                if (arg is ArgumentExpression argument)
                 {
-                    arg = der.Expression;
+                    arg = argument.Expression;
                 }
 
                 if (arg is VariableAccessExpression vae)
