@@ -25,8 +25,8 @@ namespace FastScript.Runtime.Statements
     public void InitValue()
     {
       Value = Expression.GetValue(null);
-      var swtc = Parent as SwitchStatement;
-      var exactType = swtc?.Expression?.Type;
+      var switchStatement = Parent as SwitchStatement;
+      var exactType = switchStatement?.Expression?.Type;
       if (exactType != null)
         Value = OpHelper.ExplicitCast(exactType.NullableTypeCodeOrEnum, Expression.Type.TypeCode, Value);
       Value = EnumOpHelper.ToEnumValue(exactType, Value);
