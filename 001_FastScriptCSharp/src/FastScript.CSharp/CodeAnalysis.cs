@@ -543,8 +543,7 @@ namespace FastScript.CSharp
       Visit(doStmt.Statement);
       IntersectWithContinueStates();
       VisitCondition(doStmt.Expression);
-      var falseState = _stateWhenFalse;
-      SetState(falseState);
+      SetState(_stateWhenFalse);
       IntersectWithBreakStates();
 
       _breaks = breaks;
